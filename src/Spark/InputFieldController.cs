@@ -1,0 +1,120 @@
+using System;
+using UnityEngine;
+using TMPro;
+using System.Globalization;
+using System.Text.RegularExpressions;
+
+namespace Spark
+{
+    /// <summary>
+    /// Wraps a TMP input field. When the user leaves or submits the field, it reformats the text by
+    /// field type and stores the parsed number in IntValue.
+    /// </summary>
+    public class InputFieldController : MonoBehaviour
+    {
+        [SerializeField] private bool _isSubimmited;
+        [SerializeField] private InputFieldType _type;
+        [SerializeField] private TMP_InputField _inputField;
+        [SerializeField] private TMP_Text _errorText;
+        [SerializeField] private InputFieldErrorMessageData _inputFieldErrorData;
+
+        public TMP_InputField InputField => _inputField;
+        public InputFieldType Type => _type;
+        public int IntValue { get; private set; }
+
+        public void Initialize()
+        {
+            // Submit and deselect share one handler, so pressing Enter reformats the same way as
+            // clicking away.
+            _inputField.onSubmit.AddListener(HandleOnDeselect);
+            // Any edit clears the error text, and that includes the text set by the formatting
+            // below.
+            _inputField.onValueChanged.AddListener(HandleClearError);
+            _inputField.onDeselect.AddListener(HandleOnDeselect);
+        }
+
+        public void ClearFields()
+        {
+            _inputField.text = "";
+            _errorText.text = "";
+        }
+
+        public void SetError(InputFieldErrorType type)
+        {
+            _errorText.text = _inputFieldErrorData.GetMessage(type);
+        }
+
+        private void HandleOnDeselect(string arg0)
+        {
+            switch (_type)
+            {
+                case InputFieldType.Phone:
+                    string number = Regex.Replace(arg0, @"\D", "");
+                    // The digits go through a mask, so 11987654321 becomes "(11) 98765-4321". With
+                    // no digits, Convert.ToUInt64 throws.
+                    string value = Convert.ToUInt64(number).ToString(@"(00) 00000-0000");
+                    _inputField.text = value;
+                    break;
+                case InputFieldType.EmissionDate:
+                case InputFieldType.GoalDate:
+                    string nonDateNumber = Regex.Replace(arg0, @"\D", "");
+                    // int.Parse throws on empty input, and it throws on more than 10 digits or
+                    // values above int.MaxValue.
+                    IntValue = int.Parse(nonDateNumber);
+
+                    string dateValue = DefinitionsStrings.GetDateString(nonDateNumber);
+                    _inputField.text = dateValue;
+                    break;
+                case InputFieldType.NominalValue:
+                    // The raw text is parsed with no digit stripping first. Once it shows "R$
+                    // 1.000,00", a later deselect would fail to parse it.
+                    IntValue = int.Parse(arg0);
+                    string money = IntValue.ToString("C",
+                                          new CultureInfo("pt-BR"));
+                    _inputField.text = money;
+                    break;
+                case InputFieldType.CPRNumber:
+                case InputFieldType.Quantity:
+                    string numeros = Regex.Replace(arg0, @"[^\d]", "");
+                    // Only IntValue is stored for these types. The text on screen is left as
+                    // typed.
+                    IntValue = int.Parse(numeros);
+                    break;
+                case InputFieldType.CPF:
+                    string cpfString = DefinitionsStrings.GetCPFString(Regex.Replace(arg0, @"[^\d]", ""));
+                    _inputField.text = cpfString;
+                    break;
+                case InputFieldType.Juros:
+                    string numero = Regex.Replace(arg0, @"\D", "");
+                    IntValue = int.Parse(numero);
+                    // Digits only, with any decimal point dropped, so "2.5" becomes "25%".
+                    string n = string.Format("{0}%", numero);
+
+                    _inputField.text = n;
+                    break;
+                case InputFieldType.CubicMeters:
+                    string nonMetersNumber = Regex.Replace(arg0, @"\D", "");
+                    IntValue = int.Parse(nonMetersNumber);
+
+                    string metersValue = string.Format("{0}m³", nonMetersNumber);
+                    _inputField.text = metersValue;
+                    break;
+                case InputFieldType.Email:
+                case InputFieldType.Password:
+                case InputFieldType.Country:
+                case InputFieldType.Job:
+                case InputFieldType.Address:
+                case InputFieldType.Revenue:
+                case InputFieldType.AssuranceQuantity:
+                // These types are never reformatted, and IntValue is left unchanged.
+                default:
+                    return;
+            }
+        }
+
+        private void HandleClearError(string arg0)
+        {
+            _errorText.text = "";
+        }
+    }
+}
