@@ -69,7 +69,7 @@ namespace Spark
 				// method means exceptions are not seen by the caller.
 				var r = await _lambdaRequest.LoginAsync(email, password);
 
-				if (r.ErrorType != FormErrorType.NoError)
+				if (r.ErrorType != FormErrorType.None)
 				{
 					_errorWarningPopup.DisplayWarningMessage(r.ErrorType);
 					EnableCanvasGroup(_waitingPanel, false);
@@ -89,7 +89,7 @@ namespace Spark
 			var request = new UserIsAdminRequest { AccessToken = _lambdaRequest.AccessToken };
 			var response = await _lambdaRequest.UserIsAdminAsync(request);
 
-			if (response.ErrorType != FormErrorType.NoError)
+			if (response.ErrorType != FormErrorType.None)
 			{
 				_errorWarningPopup.DisplayWarningMessage(response.ErrorType);
 				EnableCanvasGroup(_waitingPanel, false);

@@ -128,7 +128,7 @@ namespace Spark
 
 					var graphics = stamper.GetOverContent(pageNumber);
 
-					var font = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 9);
+					var font = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 9);
 					var attachTable = CreateAttachTable(font, "Test");
 					attachTable.WriteSelectedRows(0, -1, _columSpacing, 800, graphics);
 
@@ -379,8 +379,8 @@ namespace Spark
 						fields.SetField(key, info.RevenueValue);
 						break;
 					case defs.EmissionDateBox:
-						var emissionDate = DefinitionsStrings.GetEmissionDatePerExtense(info.EmissionDate);
-						fields.SetField(key, emissionDate);
+						var emissionDateText = DefinitionsStrings.GetEmissionDatePerExtense(info.EmissionDate);
+						fields.SetField(key, emissionDateText);
 						break;
 					case defs.AssuranceBox:
 						fields.SetField(key, DefinitionsStrings.GetAssuranceName()[0]);
@@ -461,7 +461,7 @@ namespace Spark
 
 			var graphics = stamper.GetOverContent(pageNumber);
 
-			var font = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.HELVETICA, 9);
+			var font = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 9);
 			var attachTable = CreateAttachTable(font, info.CprNumber);
 			// The heading is drawn at y = 800 and the first block at y = 700, leaving room for the
 			// heading's 40-point height.

@@ -97,7 +97,7 @@ namespace Spark
 
 				var response = await _lambdaRequest.SignupUserAsync(request);
 
-				if (response.ErrorType != ErrorTypes.NO_ERROR)
+				if (response.ErrorType != FormErrorType.None)
 				{
 					_errorWarningPopup.DisplayWarningMessage(response.ErrorType);
 					EnableCanvasGroup(_waitingPanel, false);
