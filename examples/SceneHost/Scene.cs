@@ -29,7 +29,7 @@ namespace SceneHost
 
 		// The 21 title fields that PDFDataManager.CreatPDFInfo reads, in the enum's order.
 		private static readonly InputFieldType[] TitleFields = Enum.GetValues<InputFieldType>()
-			.Where(t => t > InputFieldType.Password).ToArray();
+			.Where(t => t == InputFieldType.Name || t > InputFieldType.Password).ToArray();
 
 		private static readonly Dictionary<Type, InputFieldType[]> InputFieldLists = new Dictionary<Type, InputFieldType[]>
 		{
@@ -225,7 +225,7 @@ namespace SceneHost
 				return _waitingPanel;
 			if (field.Name == "_canvasGroup")
 				return Hidden(owner.gameObject.AddComponent<CanvasGroup>());
-			if (type != typeof(Transform) && owner.gameObject.GetComponent(type) is Component own)
+			if (type == typeof(TMP_InputField) && owner.gameObject.GetComponent<TMP_InputField>() is TMP_InputField own)
 				return own;
 			if (type == typeof(List<InputFieldController>))
 				return InputFieldLists[owner.GetType()].Select(t => InputField(owner.transform, t.ToString(), t)).ToList();
