@@ -40,8 +40,7 @@ namespace Spark
 			PdfInfo = info;
 
 			_numberText.text = info.CprNumber.ToString();
-	        // The emission-date label is filled from RevenueValue.
-	        _emissionDateText.text = info.RevenueValue;
+	        _emissionDateText.text = info.EmissionDate;
 	        _goalDateText.text = info.GoalDate;
 	        _nominalValueText.text = info.NominalValue;
 	        _cuponText.text = info.CuponType.ToString();

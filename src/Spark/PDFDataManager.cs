@@ -148,7 +148,7 @@ namespace Spark
             _productTypeDropDown.value = (int)pdfInfo.ProductType;
             _situationDropDown.value = (int)pdfInfo.SituationType;
             _productionDropDown.value = (int)pdfInfo.ProductionType;
-            _cuponDropDown.value = (int)pdfInfo.CuponType;
+            _cuponDropDown.value = Array.IndexOf(Enum.GetNames(typeof(CuponType)), pdfInfo.CuponType.ToString());
 
             foreach (var input in _nameInputFieldController)
             {

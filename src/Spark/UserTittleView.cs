@@ -93,9 +93,9 @@ namespace Spark
             names = new List<string>(DefinitionsStrings.GetProductTypetName());
             _productTypeDropDown.AddOptions(names);
 
-            // Situation, production and cupon dropdowns list enum names in declaration order, so
+            // Situation, production and cupon dropdowns list enum names in value order, so
             // OpenPanel's cast of the enum value to an index only lines up while the enum values
-            // stay 0, 1, 2 and so on.
+            // stay 0, 1, 2 and so on; the cupon option is found by its name.
             names = new List<string>(System.Enum.GetNames(typeof(SituationType)));
             _situationDropDown.AddOptions(names);
 
@@ -117,15 +117,15 @@ namespace Spark
             _currentUserInfo = userInfo;
             ClearAllFields();
 
-            // Dropdown indexes come straight from the enum casts, so a value past the option count
-            // depends on how TMP_Dropdown handles an out-of-range index.
+            // Dropdown indexes come straight from the enum casts, the cupon's from its name, so a
+            // value past the option count depends on how TMP_Dropdown handles an out-of-range index.
             _assuranceDropDown.value = (int)pdfInfo.AssuranceType;
             _productUnitDropDown.value = (int)pdfInfo.ProductUnitType;
             _productTypeDropDown.value = (int)pdfInfo.ProductType;
 
             _situationDropDown.value = (int)pdfInfo.SituationType;
             _productionDropDown.value = (int)pdfInfo.ProductionType;
-            _cuponDropDown.value = (int)pdfInfo.CuponType;
+            _cuponDropDown.value = System.Array.IndexOf(System.Enum.GetNames(typeof(CuponType)), pdfInfo.CuponType.ToString());
 
             _assuranceDropDown.Select();
             _productUnitDropDown.Select();
