@@ -72,6 +72,7 @@ namespace Spark
             _createButton.onClick.AddListener(HandleGeneratePDFButton);
             _cancelButton.onClick.AddListener(HandleCancelButton);
             _cancelUploadButton.onClick.AddListener(HandleCancelUploadButton);
+            _uploadButton.onClick.AddListener(HandleUploadButton);
 
             List<string> sourceList = new List<string>(DefinitionsStrings.GetAssuranceName());
             _assuranceDropDown.AddOptions(sourceList);
@@ -236,6 +237,7 @@ namespace Spark
             _uploadFileNameText.text = DefaultUploadFileName;
             _generateButtonText.text = GeneratePDF;
             _currentUploadPath = "";
+            _enableToUpload = false;
             _cancelUploadButton.gameObject.SetActive(false);
             EnableCanvasGroup(_canvasGroup, true);
         }
@@ -249,13 +251,23 @@ namespace Spark
 
         /// <summary>
         /// Renders locally from the current fields without saving. The completion popup is shown
-        /// right after CreatePDFFile returns, so it reports no failure from that call.
+        /// right after CreatePDFFile returns, so it reports no failure from that call. With a PDF
+        /// attached, that file is uploaded under the title's CprNumber instead.
         /// </summary>
-        private void HandleGeneratePDFButton()
+        private async void HandleGeneratePDFButton()
         {
             if (CheckInputs())
             {
                 var pdfInfo = CreatPDFInfo();
+                if (_enableToUpload)
+                {
+                    EnableCanvasGroup(_waitingPanel, true);
+                    var request = new TryUploadPDFRequest { Path = _currentUploadPath, FileKeyName = pdfInfo.CprNumber };
+                    TryUploadPDFResponse response = await _lambdaRequest.TryUploadArchiveAsync(request);
+                    _errorWarningPopup.DisplayWarningMessage(response.ErrorType != FormErrorType.None ? response.ErrorType : FormErrorType.UploadComplete);
+                    EnableCanvasGroup(_waitingPanel, false);
+                    return;
+                }
                 _pdfeneratorSystem.CreatePDFFile(pdfInfo);
                 _errorWarningPopup.DisplayWarningMessage(FormErrorType.PDFGenerateComplete);
             }
@@ -294,6 +306,23 @@ namespace Spark
                 HandleCancelButton();
                 EnableCanvasGroup(_canvasGroup, false);
                 _userTittleManager.OpenPanel(_currentUserInfo);
+            }
+        }
+
+        /// <summary>
+        /// Asks for the signed PDF of the title and keeps it to be uploaded by the create button.
+        /// </summary>
+        private void HandleUploadButton()
+        {
+            string fileName;
+            (_currentUploadPath, fileName) = _pdfeneratorSystem.GetUploadFilePath();
+            if (!string.IsNullOrEmpty(_currentUploadPath))
+            {
+                _currentPdfReader = _pdfeneratorSystem.LoadPDF(_currentUploadPath);
+                _enableToUpload = true;
+                _generateButtonText.text = AttachPDF;
+                _uploadFileNameText.text = fileName;
+                _cancelUploadButton.gameObject.SetActive(true);
             }
         }
 
