@@ -7,13 +7,8 @@ namespace TriLibCore.SFB
 {
 	public class ExtensionFilter
 	{
-		public string Name;
-		public string[] Extensions;
-
 		public ExtensionFilter(string filterName, params string[] filterExtensions)
 		{
-			Name = filterName;
-			Extensions = filterExtensions;
 		}
 	}
 

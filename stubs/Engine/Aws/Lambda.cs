@@ -23,7 +23,7 @@ namespace Amazon.Lambda
 		public async Task<InvokeResponse> InvokeAsync(InvokeRequest request)
 		{
 			string body = await CloudClient.PostAsync($"/2015-03-31/functions/{request.FunctionName}/invocations", request.Payload).ConfigureAwait(false);
-			return new InvokeResponse { Payload = new MemoryStream(Encoding.UTF8.GetBytes(body)), StatusCode = 200 };
+			return new InvokeResponse { Payload = new MemoryStream(Encoding.UTF8.GetBytes(body)) };
 		}
 	}
 }
@@ -40,6 +40,5 @@ namespace Amazon.Lambda.Model
 	public class InvokeResponse : AmazonWebServiceResponse
 	{
 		public MemoryStream Payload { get; set; }
-		public int StatusCode { get; set; }
 	}
 }

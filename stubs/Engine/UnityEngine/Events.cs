@@ -17,8 +17,6 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction call) => _listeners.Add(call);
 
-		public void RemoveListener(UnityAction call) => _listeners.Remove(call);
-
 		public void Invoke()
 		{
 			foreach (UnityAction listener in _listeners.ToArray())
@@ -31,8 +29,6 @@ namespace UnityEngine.Events
 		private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
-
-		public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
 
 		public void Invoke(T0 arg0)
 		{

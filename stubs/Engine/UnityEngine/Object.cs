@@ -105,11 +105,6 @@ namespace UnityEngine
 			return Components.OfType<T>().FirstOrDefault();
 		}
 
-		public Component GetComponent(Type type)
-		{
-			return Components.FirstOrDefault(type.IsInstanceOfType);
-		}
-
 		public T[] GetComponents<T>()
 		{
 			return Components.OfType<T>().ToArray();
@@ -166,11 +161,6 @@ namespace UnityEngine
 
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject
-		{
-			return (T)CreateInstance(typeof(T));
-		}
-
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			var asset = (ScriptableObject)Activator.CreateInstance(type, true);

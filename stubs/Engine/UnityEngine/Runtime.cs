@@ -8,14 +8,6 @@ namespace UnityEngine
 	public struct Color
 	{
 		public float r, g, b, a;
-
-		public Color(float r, float g, float b, float a = 1f)
-		{
-			this.r = r;
-			this.g = g;
-			this.b = b;
-			this.a = a;
-		}
 	}
 
 	/// <summary>
@@ -23,11 +15,6 @@ namespace UnityEngine
 	/// </summary>
 	public static class Debug
 	{
-		public static void Log(object message)
-		{
-			Console.WriteLine(message);
-		}
-
 		public static void LogWarning(object message)
 		{
 			Console.WriteLine("Warning: " + message);
