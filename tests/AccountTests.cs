@@ -86,7 +86,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public async Task EditStoresNamePhoneEmailAndALongEnoughPassword()
+		public async Task EditStoresEmailThenNamePhoneAndALongEnoughPasswordAndTheRowDeletesTheEditedAccount()
 		{
 			using var session = new Session();
 			session.SignIn();
@@ -95,8 +95,8 @@ namespace Tests
 			session.Run("click UserManager/_usersContent/2/_editbutton", "click UserEditorManager/_editPhoneButton");
 			Assert.Equal("(11) 98765-4321", session.Text("UserEditorManager/Phone/_oldInputField"));
 			session.Run("type UserEditorManager/Phone/_newInputField 21912345678", "click UserEditorManager/Phone/_changebutton",
-				"click UserEditorManager/_editNamebutton", "type UserEditorManager/Name/_newInputField Maria Souza", "click UserEditorManager/Name/_changebutton",
 				"click UserEditorManager/_editEmailButton", "type UserEditorManager/Email/_newInputField souza@example.com", "click UserEditorManager/Email/_changebutton",
+				"click UserEditorManager/_editNamebutton", "type UserEditorManager/Name/_newInputField Maria Souza", "click UserEditorManager/Name/_changebutton",
 				"click UserEditorManager/_changePasswordButton", "type UserEditorManager/Password/_newInputField curta", "click UserEditorManager/Password/_changebutton");
 			Assert.Equal("A senha deve ter pelo menos 8 caracteres.", session.Text("UserEditorManager/Password/_newInputField/_errorText"));
 			Assert.Equal(("Maria Souza", "(21) 91234-5678", "souza@example.com"), (session.Text("UserEditorManager/_nameText"),
@@ -108,6 +108,10 @@ namespace Tests
 			session.Run("type UserEditorManager/Password/_newInputField novasenha1", "click UserEditorManager/Password/_changebutton");
 			Assert.False(session.Shown("UserEditorManager/Password/_changebutton"));
 			Assert.True((await session.Lambda.LoginAsync("souza@example.com", "novasenha1")).Success);
+
+			await session.Lambda.LoginAsync(Session.AdminEmail, Session.AdminPassword);
+			session.Run("click UserEditorManager/_backButton", "click UserManager/_usersContent/2/_deleteButton", "click UserManager/_confirmationPopup/_confirmButton");
+			Assert.Single(await ServerAccounts(session));
 		}
 	}
 }

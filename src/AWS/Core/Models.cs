@@ -55,7 +55,7 @@ namespace AWS.Core
         public FormErrorType ErrorType;
     }
     
-    public struct UserInfo
+    public class UserInfo
     {
         public int UserNumber;
         public string Name;
