@@ -108,19 +108,23 @@ namespace Tests
 		}
 
 		[Fact]
-		public async Task AnEditedTitleKeepsItsCouponAndStoresTheChange()
+		public async Task AnEditedTitleKeepsItsCouponQuantityAndRevenueNumbersAndStoresTheChange()
 		{
 			using var session = new Session();
 			session.SignIn();
 			session.Run(OpenTitles.Concat(NewTitle("001/2024", 2)).Append("click PDFDataManager/_saveButton").ToArray());
-			session.Run("click UserTitleManager/_newTittleButton", "choose PDFDataManager/_cuponDropDown 0", "click PDFDataManager/_cancelButton");
+			session.Run("click UserTitleManager/_newTittleButton", "choose PDFDataManager/_cuponDropDown 0", "type PDFDataManager/Quantity 9",
+				"type PDFDataManager/NominalValue 20000", "type PDFDataManager/Juros 3", "click PDFDataManager/_cancelButton");
 
 			session.Run("click " + Row + "1/_editbutton");
 			Assert.Equal(("TRIMESTRAL", "João da Silva", "R$ 300,00"), (session.Text("PDFDataManager/_cuponDropDown"), session.Text("PDFDataManager/Name"), session.Text("PDFDataManager/Revenue")));
 			session.Run("type PDFDataManager/Name João Souza", "click PDFDataManager/_saveButton");
 			PDFInfo stored = (await ServerTitles(session)).Single();
-			Assert.Equal(("João Souza", CuponType.TRIMESTRAL, "R$ 300,00"), (stored.Name, stored.CuponType, stored.RevenueValue));
+			Assert.Equal(("João Souza", CuponType.TRIMESTRAL, "R$ 300,00", 5), (stored.Name, stored.CuponType, stored.RevenueValue, stored.Quantity));
 			Assert.Equal("TRIMESTRAL", session.Text(Row + "1/_cuponText"));
+
+			session.Run("click " + Row + "1/_editbutton", "choose PDFDataManager/_cuponDropDown 3");
+			Assert.Equal("R$ 100,00", session.Text("PDFDataManager/Revenue"));
 		}
 
 		[Fact]

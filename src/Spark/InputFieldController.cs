@@ -20,7 +20,7 @@ namespace Spark
 
         public TMP_InputField InputField => _inputField;
         public InputFieldType Type => _type;
-        public int IntValue { get; private set; }
+        public int IntValue { get; set; }
 
         public void Initialize()
         {

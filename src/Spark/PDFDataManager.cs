@@ -210,6 +210,7 @@ namespace Spark
                         input.InputField.text = pdfInfo.CprNumber.ToString();
                         break;
                     case InputFieldType.Quantity:
+                        input.IntValue = pdfInfo.Quantity;
                         input.InputField.text = pdfInfo.Quantity.ToString();
                         break;
                     case InputFieldType.CPF:
@@ -218,10 +219,13 @@ namespace Spark
                     case InputFieldType.Juros:
                         // Writing juros and nominal value fires their listeners and recomputes
                         // revenue. Whichever of these and Revenue comes later in the list decides
-                        // the value that is kept.
+                        // the value that is kept. Their numbers are set first, from the stored
+                        // "12%" and "R$ 18.000,00", so that revenue comes from this title.
+                        input.IntValue = int.Parse(pdfInfo.Juros.TrimEnd('%'));
                         input.InputField.text = pdfInfo.Juros;
                         break;
                     case InputFieldType.NominalValue:
+                        input.IntValue = (int)decimal.Parse(pdfInfo.NominalValue, NumberStyles.Currency, new CultureInfo("pt-BR"));
                         input.InputField.text = pdfInfo.NominalValue.ToString();
                         break;
                 }
