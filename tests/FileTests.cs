@@ -1,6 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using AWS.Core;
 using iTextSharp.text.pdf;
@@ -28,6 +31,12 @@ namespace Tests
 			return (text, reader.NumberOfPages);
 		}
 
+		/// <summary>
+		/// The heights at which a page's texts are drawn, from its content's text matrices.
+		/// </summary>
+		private static float[] TextHeights(string path, int page) => Regex.Matches(Encoding.Latin1.GetString(new PdfReader(path).GetPageContent(page)), @"1 0 0 1 \S+ (\S+) Tm")
+			.Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
+
 		private static async Task<PDFInfo> ServerTitle(Session session, string email = Session.AdminEmail)
 		{
 			LambdaRequestManager lambda = session.Lambda;
@@ -50,6 +59,9 @@ namespace Tests
 
 			session.Run("type PDFDataManager/GoalDate 12022040", "click PDFDataManager/_createButton", session.PathIn("longo"));
 			Assert.Equal(3, Read(session.PathIn("longo - VIA NEGOCIÁVEL.pdf")).pages);
+			float[] heights = TextHeights(session.PathIn("longo - VIA NEGOCIÁVEL.pdf"), 2);
+			Assert.Equal((235, 1), (heights.Length, heights.Count(y => y > 750)));
+			Assert.True(heights.Min() > 0);
 		}
 
 		[Fact]

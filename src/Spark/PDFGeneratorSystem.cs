@@ -116,7 +116,7 @@ namespace Spark
 					int childCount = 0;
 					int parcelCount = 0;
 					int parcelReamingAmount = 0;
-					_rowSpacing = 700f;
+					_rowSpacing = 750f;
 					_columSpacing = 50;
 					_maxCountToNextPage = 108;
 					bool isOnNewPage = false;
@@ -449,7 +449,7 @@ namespace Spark
 			int childCount = 0;
 			int parcelCount = 0;
 			int parcelReamingAmount = 0;
-			_rowSpacing = 700f;
+			_rowSpacing = 750f;
 			_columSpacing = 50;
 			_maxCountToNextPage = 108;
 			bool isOnNewPage = false;
@@ -463,8 +463,9 @@ namespace Spark
 
 			var font = new iTextSharp.text.Font(iTextSharp.text.Font.HELVETICA, 9);
 			var attachTable = CreateAttachTable(font, info.CprNumber);
-			// The heading is drawn at y = 800 and the first block at y = 700, leaving room for the
-			// heading's 40-point height.
+			// The heading is drawn at y = 800 and the first block at y = 750, just below the
+			// heading's 40-point height, so the third band of blocks (about 206 points tall) still
+			// ends above the page's bottom.
 			attachTable.WriteSelectedRows(0, -1, _columSpacing, 800, graphics);
 
 			var table = CreateTable(font);
