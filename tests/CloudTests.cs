@@ -12,6 +12,16 @@ namespace Tests
 	/// </summary>
 	public class CloudTests
 	{
+		/// <summary>
+		/// A change request that its function cannot read, so the function fails.
+		/// </summary>
+		private struct RequestWithoutParameterType : IRequestBase
+		{
+			public string LambdaFunction => "ChangeUserParametersHandler";
+			public string AccessToken;
+			public string UserEmail;
+		}
+
 		[Fact]
 		public async Task SignInReachesTheAdminAndAWrongPasswordIsUnknown()
 		{
@@ -38,6 +48,8 @@ namespace Tests
 
 			Assert.Equal(FormErrorType.None, (await lambda.SignupUserAsync(request)).ErrorType);
 			Assert.Equal(FormErrorType.EmailInUse, (await lambda.SignupUserAsync(request)).ErrorType);
+			var unreadable = new RequestWithoutParameterType { AccessToken = lambda.AccessToken, UserEmail = "ana@example.com" };
+			await Assert.ThrowsAsync<AmazonServiceException>(async () => await unreadable.SendRequestAsync<ChangeUserParametersResponse>(null));
 
 			await lambda.LoginAsync("ana@example.com", "senha1234");
 			UserInfoListResponse list = await lambda.RefreshUserListAsync(new RefreshUserPoolRequest { AccessToken = lambda.AccessToken });

@@ -103,9 +103,20 @@ namespace CloudStandIn
 					JObject body = JObject.Parse(new StreamReader(request.InputStream).ReadToEnd());
 					Match lambda = Regex.Match(path, "^/2015-03-31/functions/([^/]+)/invocations$");
 					string target = request.Headers["X-Amz-Target"] ?? "";
-					object reply = lambda.Success
-						? InvokeFunction(lambda.Groups[1].Value, body)
-						: Cognito(target.Substring(target.IndexOf('.') + 1), body);
+					object reply;
+					try
+					{
+						reply = lambda.Success
+							? InvokeFunction(lambda.Groups[1].Value, body)
+							: Cognito(target.Substring(target.IndexOf('.') + 1), body);
+					}
+					catch (Exception e) when (lambda.Success && e is not CloudError)
+					{
+						// As in Lambda, a function that fails answers 200 with X-Amz-Function-Error
+						// and its error as the payload.
+						context.Response.Headers["X-Amz-Function-Error"] = "Unhandled";
+						reply = new { errorType = e.GetType().Name, errorMessage = e.Message };
+					}
 					File.WriteAllText(_statePath, JsonConvert.SerializeObject(_state, Formatting.Indented));
 					Send(context.Response, 200, "application/json", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(reply)));
 				}

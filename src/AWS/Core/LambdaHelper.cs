@@ -18,11 +18,11 @@ namespace AWS.Core
 
         /// <summary>
         /// Sends the whole request object as JSON and waits for the function's reply. A new client
-        /// is made on each call using the given credentials.
+        /// is made on each call using the given credentials, and released when the reply is in.
         /// </summary>
         public static async UniTask<InvokeResponse> SendRequestAsync(this IRequestBase lambdaRequest, AWSCredentials userCredentials) 
         {
-            AmazonLambdaClient lambdaClient = new AmazonLambdaClient(userCredentials, Region);
+            using AmazonLambdaClient lambdaClient = new AmazonLambdaClient(userCredentials, Region);
             InvokeRequest invokeRequest = new InvokeRequest
             {
                 FunctionName = lambdaRequest.LambdaFunction,
@@ -35,12 +35,16 @@ namespace AWS.Core
 
         /// <summary>
         /// Reads the reply payload as UTF-8 JSON and turns it into T. Fields that are missing keep
-        /// their default values, and a malformed body throws from JsonConvert.
+        /// their default values, and a malformed body throws from JsonConvert. A function that
+        /// failed (FunctionError set) throws with its error payload.
         /// </summary>
         public static async UniTask<T> SendRequestAsync<T>(this IRequestBase lambdaRequest, AWSCredentials userCredentials)
         {
             InvokeResponse response = await lambdaRequest.SendRequestAsync(userCredentials);
-            return JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(response.Payload.ToArray()));
+            string payload = Encoding.UTF8.GetString(response.Payload.ToArray());
+            if (!string.IsNullOrEmpty(response.FunctionError))
+                throw new AmazonServiceException($"{lambdaRequest.LambdaFunction} failed ({response.FunctionError}): {payload}");
+            return JsonConvert.DeserializeObject<T>(payload);
         }
     }
 }

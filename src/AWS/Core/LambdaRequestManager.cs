@@ -339,8 +339,9 @@ namespace AWS.Core
             try
             {
                 // A new S3 client is built per call, so credentials changed by a later login are
-                // picked up.
-                var transferUtility = new TransferUtility(new AmazonS3Client(_userCredentials, RegionEndpoint.SAEast1));
+                // picked up; it is released when the call ends.
+                using var s3Client = new AmazonS3Client(_userCredentials, RegionEndpoint.SAEast1);
+                using var transferUtility = new TransferUtility(s3Client);
                 // Path is a local file path and FileKeyName becomes the object key in the
                 // configured bucket.
                 await transferUtility.UploadAsync(request.Path, _awsConfig.BucketNameKey, request.FileKeyName);
@@ -383,7 +384,8 @@ namespace AWS.Core
             var response = new TryDownloadPDFResponse();
             try
             {
-                var transferUtility = new TransferUtility(new AmazonS3Client(_userCredentials, RegionEndpoint.SAEast1));
+                using var s3Client = new AmazonS3Client(_userCredentials, RegionEndpoint.SAEast1);
+                using var transferUtility = new TransferUtility(s3Client);
                 var transferRequest = new TransferUtilityDownloadRequest
                 {
                     BucketName = _awsConfig.BucketNameKey, 

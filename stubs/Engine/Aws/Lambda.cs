@@ -1,5 +1,6 @@
 // Stand-in for the AWSSDK.Lambda client: Invoke posts the payload to the cloud stand-in's Lambda
-// path and returns the function's JSON answer. Not the AWS SDK.
+// path and returns the function's JSON answer, with FunctionError set when the function failed.
+// Not the AWS SDK.
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
@@ -14,7 +15,7 @@ namespace Amazon.Lambda
 		public static readonly InvocationType RequestResponse = new InvocationType();
 	}
 
-	public class AmazonLambdaClient
+	public class AmazonLambdaClient : System.IDisposable
 	{
 		public AmazonLambdaClient(AWSCredentials credentials, RegionEndpoint region)
 		{
@@ -22,8 +23,12 @@ namespace Amazon.Lambda
 
 		public async Task<InvokeResponse> InvokeAsync(InvokeRequest request)
 		{
-			string body = await CloudClient.PostAsync($"/2015-03-31/functions/{request.FunctionName}/invocations", request.Payload).ConfigureAwait(false);
-			return new InvokeResponse { Payload = new MemoryStream(Encoding.UTF8.GetBytes(body)) };
+			(string body, string functionError) = await CloudClient.PostAsync($"/2015-03-31/functions/{request.FunctionName}/invocations", request.Payload).ConfigureAwait(false);
+			return new InvokeResponse { Payload = new MemoryStream(Encoding.UTF8.GetBytes(body)), FunctionError = functionError };
+		}
+
+		public void Dispose()
+		{
 		}
 	}
 }
@@ -40,5 +45,6 @@ namespace Amazon.Lambda.Model
 	public class InvokeResponse : AmazonWebServiceResponse
 	{
 		public MemoryStream Payload { get; set; }
+		public string FunctionError { get; set; }
 	}
 }
