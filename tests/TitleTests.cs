@@ -85,9 +85,14 @@ namespace Tests
 
 			session.Run("type PDFDataManager/CPF 12.345.678/0001-90");
 			Assert.Equal("12.345.678/0001-90", session.Text("PDFDataManager/CPF"));
-			session.Run("click PDFDataManager/_cancelButton", "click UserTitleManager/_backButton", "click UserEditorManager/_backButton",
-				"click UserManager/_signupeUserButton", "type SignUpManager/Phone 11987654321");
+			string typed = session.Run("type PDFDataManager/NominalValue R$ 12.500,00", "type PDFDataManager/Juros 2.5", "choose PDFDataManager/_cuponDropDown 0",
+				"type PDFDataManager/CPRNumber ", "type PDFDataManager/Quantity ", "type PDFDataManager/EmissionDate ");
+			Assert.Equal(("R$ 12.500,00", "2,5%", "R$ 312,50", ""), (session.Text("PDFDataManager/NominalValue"), session.Text("PDFDataManager/Juros"),
+				session.Text("PDFDataManager/Revenue"), session.Text("PDFDataManager/EmissionDate")));
+			typed += session.Run("click PDFDataManager/_cancelButton", "click UserTitleManager/_backButton", "click UserEditorManager/_backButton",
+				"click UserManager/_signupeUserButton", "type SignUpManager/Phone ", "type SignUpManager/Phone 11987654321");
 			Assert.Equal("(11) 98765-4321", session.Text("SignUpManager/Phone"));
+			Assert.DoesNotContain("Exception", typed);
 		}
 
 		[Fact]

@@ -20,7 +20,7 @@ namespace Spark
 
         public TMP_InputField InputField => _inputField;
         public InputFieldType Type => _type;
-        public int IntValue { get; set; }
+        public decimal IntValue { get; set; }
 
         public void Initialize()
         {
@@ -46,29 +46,32 @@ namespace Spark
 
         private void HandleOnDeselect(string arg0)
         {
+            // Text with no digits is left as it is, so an empty field stays empty for the form's
+            // check to mark.
+            if (!Regex.IsMatch(arg0, @"\d"))
+                return;
+
             switch (_type)
             {
                 case InputFieldType.Phone:
                     string number = Regex.Replace(arg0, @"\D", "");
-                    // The digits go through a mask, so 11987654321 becomes "(11) 98765-4321". With
-                    // no digits, Convert.ToUInt64 throws.
+                    // The digits go through a mask, so 11987654321 becomes "(11) 98765-4321".
                     string value = Convert.ToUInt64(number).ToString(@"(00) 00000-0000");
                     _inputField.text = value;
                     break;
                 case InputFieldType.EmissionDate:
                 case InputFieldType.GoalDate:
                     string nonDateNumber = Regex.Replace(arg0, @"\D", "");
-                    // int.Parse throws on empty input, and it throws on more than 10 digits or
-                    // values above int.MaxValue.
+                    // int.Parse throws on more than 10 digits or values above int.MaxValue.
                     IntValue = int.Parse(nonDateNumber);
 
                     string dateValue = DefinitionsStrings.GetDateString(nonDateNumber);
                     _inputField.text = dateValue;
                     break;
                 case InputFieldType.NominalValue:
-                    // The raw text is parsed with no digit stripping first. Once it shows "R$
-                    // 1.000,00", a later deselect would fail to parse it.
-                    IntValue = int.Parse(arg0);
+                    // The text is read as pt-BR currency, so once it shows "R$ 1.000,00" a later
+                    // deselect reads 1000 again.
+                    IntValue = decimal.Parse(arg0, NumberStyles.Currency, new CultureInfo("pt-BR"));
                     string money = IntValue.ToString("C",
                                           new CultureInfo("pt-BR"));
                     _inputField.text = money;
@@ -85,9 +88,9 @@ namespace Spark
                     _inputField.text = cpfString;
                     break;
                 case InputFieldType.Juros:
-                    string numero = Regex.Replace(arg0, @"\D", "");
-                    IntValue = int.Parse(numero);
-                    // Digits only, with any decimal point dropped, so "2.5" becomes "25%".
+                    string numero = Regex.Replace(arg0, @"[^\d,.]", "").Replace('.', ',');
+                    IntValue = decimal.Parse(numero, new CultureInfo("pt-BR"));
+                    // Digits and the decimal comma are kept, so "2.5" becomes "2,5%".
                     string n = string.Format("{0}%", numero);
 
                     _inputField.text = n;

@@ -221,11 +221,11 @@ namespace Spark
                         // revenue. Whichever of these and Revenue comes later in the list decides
                         // the value that is kept. Their numbers are set first, from the stored
                         // "12%" and "R$ 18.000,00", so that revenue comes from this title.
-                        input.IntValue = int.Parse(pdfInfo.Juros.TrimEnd('%'));
+                        input.IntValue = decimal.Parse(pdfInfo.Juros.TrimEnd('%'), new CultureInfo("pt-BR"));
                         input.InputField.text = pdfInfo.Juros;
                         break;
                     case InputFieldType.NominalValue:
-                        input.IntValue = (int)decimal.Parse(pdfInfo.NominalValue, NumberStyles.Currency, new CultureInfo("pt-BR"));
+                        input.IntValue = decimal.Parse(pdfInfo.NominalValue, NumberStyles.Currency, new CultureInfo("pt-BR"));
                         input.InputField.text = pdfInfo.NominalValue.ToString();
                         break;
                 }
@@ -293,9 +293,8 @@ namespace Spark
                     PdfInfo = pdfInfo
                 };
 
-                // Success leaves the waiting panel as it is. This path hides the form and opens
-                // the user title panel, while the error path below hides the waiting panel so the
-                // user can retry.
+                // Success hides the form and opens the user title panel, while the error path below
+                // keeps the form so the user can retry.
                 CRPDoResponse response = await _lambdaRequest.CreateOrUpdateCPRDocAsync(request);
 
                 if(response.ErrorType != FormErrorType.None)
@@ -309,6 +308,7 @@ namespace Spark
                 // one done inside HandleCancelButton.
                 HandleCancelButton();
                 EnableCanvasGroup(_canvasGroup, false);
+                EnableCanvasGroup(_waitingPanel, false);
                 _userTittleManager.OpenPanel(_currentUserInfo);
             }
         }
@@ -395,8 +395,7 @@ namespace Spark
             var juros = _nameInputFieldController.Find((x) => x.Type == InputFieldType.Juros).IntValue;
             var nominalValue = _nameInputFieldController.Find((x) => x.Type == InputFieldType.NominalValue).IntValue;
 
-            // Juros and nominal value are read as whole numbers through IntValue; a rate such as
-            // 12,5 only counts as far as IntValue keeps it.
+            // Juros and nominal value are read through IntValue, so a rate such as 12,5 counts in full.
             var revenue = CalculateTitleValue(nominalValue, juros, _cuponType);
 
             _nameInputFieldController.Find((x) => x.Type == InputFieldType.Revenue).InputField.text = revenue;
@@ -407,11 +406,9 @@ namespace Spark
         /// Receipe: (Valor Nominal / 100 * Juros) divided by the number of coupons per year,
         /// example: 12 means mensal
         /// </summary>
-        private string CalculateTitleValue(int value, int juros, CuponType cuponType)
+        private string CalculateTitleValue(decimal value, decimal juros, CuponType cuponType)
         {
-            // Stays 0 for any CuponType outside the four listed cases; the double division then
-            // gives Infinity or NaN rather than throwing, and the int cast of that is not a usable
-            // amount.
+            // Stays 0 for any CuponType outside the four listed cases; the division then throws.
             int dividerValue = 0;
 
             switch (cuponType)
@@ -431,13 +428,10 @@ namespace Spark
                     break;
             }
 
-            // Integer division only happens after the double step: 10000 nominal at 12 juros gives
-            // 10000 / 100.0 * 12 = 1200.0, and 1200 / 12 for MENSAL = 100.0. Truncation comes
-            // last, so 1250 / 12 = 104.16 shows as 104, losing the cents.
-            var result = (value / 100d * juros) / dividerValue;
-            // The cast drops the fraction before formatting, so the pt-BR currency string always
-            // ends in ",00" even when the coupon has cents.
-            return ((int)result).ToString("C", new CultureInfo("pt-BR"));
+            // 10000 nominal at 12 juros gives 10000 / 100 * 12 = 1200, and 1200 / 12 for MENSAL =
+            // 100. The pt-BR currency string rounds to cents, so 1250 / 12 shows as R$ 104,17.
+            var result = (value / 100 * juros) / dividerValue;
+            return result.ToString("C", new CultureInfo("pt-BR"));
         }
 
         private void ClearAllFields()
@@ -557,7 +551,7 @@ namespace Spark
                         cprNumber = input.InputField.text;
                         break;
                     case InputFieldType.Quantity:
-                        quantity = input.IntValue;
+                        quantity = (int)input.IntValue;
                         break;
                     case InputFieldType.CPF:
                         cpf = input.InputField.text;
