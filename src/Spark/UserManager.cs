@@ -186,10 +186,8 @@ public class UserManager : MonoBehaviour
             _userBoxList.Remove(widget);
             Destroy(widget.gameObject);
             _errorWarningPopup.DisplayWarningMessage(AWS.Core.FormErrorType.UserDeleted);
-            // When the call returns neither an error nor Success, the waiting panel is not hidden
-            // here.
-            EnableCanvasGroup(_waitingPanel, false);
         }
+        EnableCanvasGroup(_waitingPanel, false);
     }
     // search user by name and email
     private void HandleSearchUser(string arg0)

@@ -185,8 +185,8 @@ public class UserTitleManager : MonoBehaviour
             _userBoxList.Remove(widget);
             Destroy(widget.gameObject);
             _errorWarningPopup.DisplayWarningMessage(AWS.Core.FormErrorType.PDFDeleted);
-            EnableCanvasGroup(_waitingPanel, false);
         }
+        EnableCanvasGroup(_waitingPanel, false);
     }
     
     //call lambda function to validate the pdf document and mark its widget as validated
@@ -210,8 +210,8 @@ public class UserTitleManager : MonoBehaviour
             // Only the matching row is updated. There is no refetch, so other fields stay as they
             // were loaded.
             widget.ValidateCPR();
-            EnableCanvasGroup(_waitingPanel, false);
         }
+        EnableCanvasGroup(_waitingPanel, false);
     }
 
     private void HandleBackButton()

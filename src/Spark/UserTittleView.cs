@@ -318,8 +318,7 @@ namespace Spark
         }
 
         /// <summary>
-        /// Async void, so an exception after the await is not caught here. When there is no error
-        /// and Success is false, the waiting panel stays up.
+        /// Async void, so an exception after the await is not caught here.
         /// </summary>
         private async void HandleValidatePDF(ArchiveInfo info) 
         {
@@ -348,8 +347,8 @@ namespace Spark
                 ArquiveBoxController controller = _userBoxList.Find(x => x.ArchiveInfo.KeyName == info.KeyName);
                 controller.ValidateArchive();
                 _errorWarningPopup.DisplayWarningMessage(FormErrorType.ArchiveValidate);
-                EnableCanvasGroup(_waitingPanel, false);
             }
+            EnableCanvasGroup(_waitingPanel, false);
         }
 
         private void HandleAttachPDFButton()
@@ -464,8 +463,8 @@ namespace Spark
                 _userBoxList.Remove(controller);
                 Destroy(controller.gameObject);
                 _errorWarningPopup.DisplayWarningMessage(FormErrorType.PDFDeleted);
-                EnableCanvasGroup(_waitingPanel, false);
             }
+            EnableCanvasGroup(_waitingPanel, false);
         }
 
         /// <summary>
