@@ -375,8 +375,8 @@ namespace Spark
         }
 
         /// <summary>
-        /// Order matters: the box is added to the list first, then the server record is created,
-        /// then the file is uploaded. A failure after CreateArchive leaves the new box in the list.
+        /// Order matters: the server record is created, then the file is uploaded, and only then is
+        /// the box added to the list, so a failure adds no box.
         /// </summary>
         private async void TryLoadAndUploadArchive() 
         {
@@ -394,8 +394,6 @@ namespace Spark
                     KeyName = keyName,
                     ArchiveName = fileName,
                 };
-
-                CreateArchive(info);
 
                 CreateArquiveDocumentRequest createRequest = new CreateArquiveDocumentRequest()
                 {
@@ -427,6 +425,7 @@ namespace Spark
                     EnableCanvasGroup(_waitingPanel, false);
                     return;
                 }
+                CreateArchive(info);
                 EnableCanvasGroup(_waitingPanel, false);
             }
         }
