@@ -28,7 +28,7 @@ namespace Tests
 			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			Assert.Equal("1.5% a.m.", DefinitionsStrings.CalculatePercentPair(18, CuponType.MENSAL));
 			Assert.Equal("4.5% a.t.", DefinitionsStrings.CalculatePercentPair(18, CuponType.TRIMESTRAL));
-			Assert.Equal("9% a.s", DefinitionsStrings.CalculatePercentPair(18, CuponType.SEMESTRAL));
+			Assert.Equal("9% a.s.", DefinitionsStrings.CalculatePercentPair(18, CuponType.SEMESTRAL));
 			Assert.Equal("18% a.a.", DefinitionsStrings.CalculatePercentPair(18, CuponType.ANUAL));
 		}
 

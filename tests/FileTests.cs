@@ -57,8 +57,9 @@ namespace Tests
 			Assert.Equal(("VIA NÃO NEGOCIÁVEL|João da Silva|12 de janeiro de 2023|3% a.t.|R$ 300,00", 2), Read(name + " - VIA NÃO NEGOCIÁVEL.pdf"));
 			Assert.Equal(("VIA NEGOCIÁVEL|João da Silva|12 de janeiro de 2023|3% a.t.|R$ 300,00", 2), Read(name + " - VIA NEGOCIÁVEL.pdf"));
 
-			session.Run("type PDFDataManager/GoalDate 12022040", "click PDFDataManager/_createButton", session.PathIn("longo"));
-			Assert.Equal(3, Read(session.PathIn("longo - VIA NEGOCIÁVEL.pdf")).pages);
+			session.Run("type PDFDataManager/GoalDate 12022040", "type PDFDataManager/Juros 2,5", "click PDFDataManager/_createButton", session.PathIn("longo.pdf"));
+			(string fields, int pages) = Read(session.PathIn("longo - VIA NEGOCIÁVEL.pdf"));
+			Assert.Equal((3, "0.625% a.t."), (pages, fields.Split('|')[3].Replace(',', '.')));
 			float[] heights = TextHeights(session.PathIn("longo - VIA NEGOCIÁVEL.pdf"), 2);
 			Assert.Equal((235, 1), (heights.Length, heights.Count(y => y > 750)));
 			Assert.True(heights.Min() > 0);
@@ -118,7 +119,7 @@ namespace Tests
 			Assert.True(session.Shown(Archives + "1/_verfiedGameObject"));
 			Assert.True((await ServerTitle(session)).Archives[0].IsVerified);
 
-			session.Run("click " + Archives + "1/_downloadButton", session.PathIn("copia"));
+			session.Run("click " + Archives + "1/_downloadButton", session.PathIn("copia.pdf"));
 			Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(session.PathIn("copia.pdf")));
 
 			session.Run("click " + Archives + "1/_deleteButton", "click UserTittleView/_confirmationPopup/_confirmButton");
@@ -127,6 +128,11 @@ namespace Tests
 			Assert.Empty((await ServerTitle(session)).Archives);
 			var gone = await session.Lambda.TryDownloadPDFFileAsync(new TryDownloadPDFRequest { Path = session.PathIn("x"), FileKeyName = stored.KeyName });
 			Assert.Equal(FormErrorType.Unknown, gone.ErrorType);
+
+			await session.Lambda.TryDeletePDFDocumentAsync(new TryDeletePDFDocumentRequest { AccessToken = session.Lambda.AccessToken, UserEmail = Session.AdminEmail, PDFDocumentID = "001/2024" });
+			session.Run("click UserTittleView/_attachButton", file);
+			Assert.Equal("Erro no servidor. Tente novamente.", session.Text("ErrorWarningPopup/_warningText"));
+			Assert.Null(session.Scene.Find(Archives + "1"));
 		}
 
 		[Fact]

@@ -137,7 +137,7 @@ namespace Spark
 		/// TRIMESTRAL gives 4.5, formatted in the current culture, e.g. "4.5% a.t.". An unlisted
 		/// type leaves the divisor at 0, giving infinity.
 		/// </summary>
-		public static string CalculatePercentPair(int juros, CuponType cuponType)
+		public static string CalculatePercentPair(float juros, CuponType cuponType)
 		{
 			var value = 0f;
 			var type = "";
@@ -154,7 +154,7 @@ namespace Spark
 					break;
 				case CuponType.SEMESTRAL:
 					value = 2f;
-					type = "a.s";
+					type = "a.s.";
 					break;
 				case CuponType.ANUAL:
 					value = 1f;

@@ -3,6 +3,7 @@ using iTextSharp.text;
 using iTextSharp.text.pdf;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using TriLibCore.SFB;
@@ -82,10 +83,9 @@ namespace Spark
 						negotiable = "VIA NEGOCIÁVEL";
 					}
 
-					// Inserts " - <label>.pdf" after the file's base name, so the two copies get
-					// distinct names. Because the pattern is the base name itself, it is also
-					// replaced wherever else it occurs in the path.
-					var itemPath = Regex.Replace(fileName, Regex.Escape(reFilePath), $"{reFilePath} - {negotiable}.pdf");
+					// Names each copy "<base name> - <label>.pdf" in the chosen folder, so the two
+					// copies get distinct names whether or not the chosen name ends in ".pdf".
+					var itemPath = Path.Combine(Path.GetDirectoryName(fileName), $"{reFilePath} - {negotiable}.pdf");
 
 					var stamper = new PdfStamper(reader, new FileStream(itemPath, FileMode.Create));
 
@@ -267,7 +267,7 @@ namespace Spark
 						negotiable = defs.NegotiableTemplate;
 					}
 
-					var itemPath = Regex.Replace(fileName, Regex.Escape(reFilePath), $"{reFilePath} - {negotiable}.pdf");
+					var itemPath = Path.Combine(Path.GetDirectoryName(fileName), $"{reFilePath} - {negotiable}.pdf");
 
 					GeneratePDFFile(info, itemPath, negotiable);
 				}
@@ -275,7 +275,7 @@ namespace Spark
 		}
 
 		/// <summary>
-		/// Returns the chosen name with ".pdf" appended, or an empty string on cancel.
+		/// Returns the chosen name with its extension set to ".pdf", or an empty string on cancel.
 		/// </summary>
 		public string GetDownloadPath()
 		{
@@ -290,7 +290,7 @@ namespace Spark
 
 			if (!string.IsNullOrEmpty(fileName))
 			{
-				return fileName + ".pdf";
+				return Path.ChangeExtension(fileName, ".pdf");
 			}
 
 			return result;
@@ -342,9 +342,10 @@ namespace Spark
 			var templatePath = defs.DefaultCPRTemplate;
 			var newTemplatPath = Path.Combine(Application.streamingAssetsPath, templatePath);
 
-			var reader = new PdfReader(newTemplatPath);
-
-			var stamper = new PdfStamper(reader, new FileStream(path, FileMode.Create));
+			// The reader and the output file are released even when filling or drawing throws.
+			using var reader = new PdfReader(newTemplatPath);
+			using var output = new FileStream(path, FileMode.Create);
+			var stamper = new PdfStamper(reader, output);
 
 			var fields = stamper.AcroFields;
 
@@ -361,7 +362,7 @@ namespace Spark
 					case defs.PercentParcelaBox:
 						// Turns the yearly rate into the per-coupon-period rate; see
 						// CalculatePercentPair.
-						var value = int.Parse(Regex.Replace(info.Juros, @"\D", ""));
+						var value = float.Parse(Regex.Replace(info.Juros, @"[^\d,]", ""), new CultureInfo("pt-BR"));
 						fields.SetField(key, DefinitionsStrings.CalculatePercentPair(value, info.CuponType));
 						break;
 					case defs.PercentYearBox:
@@ -526,7 +527,8 @@ namespace Spark
 					}
 				}
 
-				if (parcelCount == _maxCountToNextPage)
+				// No page is added after the last entry.
+				if (parcelCount == _maxCountToNextPage && date != datesList[datesList.Count - 1])
 				{
 					childCount = 0;
 					parcelReamingAmount = 0;
@@ -563,7 +565,7 @@ namespace Spark
 
 			var cell1 = new PdfPCell(new Phrase($"ANEXO 1 - CRONOGRAMA DE PAGAMENTO CPR-F {cprfNumber}", font));
 			cell1.MinimumHeight = _height;
-			cell1.VerticalAlignment = Element.ALIGN_CENTER;
+			cell1.VerticalAlignment = Element.ALIGN_MIDDLE;
 			cell1.HorizontalAlignment = Element.ALIGN_CENTER;
 
 			table.AddCell(cell1);
@@ -584,11 +586,11 @@ namespace Spark
 			var cell1 = new PdfPCell(new Phrase("PARCELA", font));
 			var cell2 = new PdfPCell(new Phrase("DATA", font));
 
-			cell1.VerticalAlignment = Element.ALIGN_CENTER;
+			cell1.VerticalAlignment = Element.ALIGN_MIDDLE;
 			cell1.HorizontalAlignment = Element.ALIGN_CENTER;
 
 			cell2.HorizontalAlignment = Element.ALIGN_CENTER;
-			cell2.VerticalAlignment = Element.ALIGN_CENTER;
+			cell2.VerticalAlignment = Element.ALIGN_MIDDLE;
 
 			table.AddCell(cell1);
 			table.AddCell(cell2);
