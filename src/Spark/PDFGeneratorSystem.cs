@@ -275,7 +275,8 @@ namespace Spark
 		}
 
 		/// <summary>
-		/// Returns the chosen name with its extension set to ".pdf", or an empty string on cancel.
+		/// Returns the chosen name ending in ".pdf", added when it is missing, or an empty string on
+		/// cancel.
 		/// </summary>
 		public string GetDownloadPath()
 		{
@@ -290,7 +291,7 @@ namespace Spark
 
 			if (!string.IsNullOrEmpty(fileName))
 			{
-				return Path.ChangeExtension(fileName, ".pdf");
+				return fileName.EndsWith(".pdf", System.StringComparison.OrdinalIgnoreCase) ? fileName : fileName + ".pdf";
 			}
 
 			return result;
