@@ -293,8 +293,9 @@ namespace Spark
                     PdfInfo = pdfInfo
                 };
 
-                // Success hides the form and opens the user title panel, while the error path below
-                // keeps the form so the user can retry.
+                // Success leaves the waiting panel for OpenPanel to hide. This path hides the form
+                // and opens the user title panel, while the error path below hides the waiting
+                // panel so the user can retry.
                 CRPDoResponse response = await _lambdaRequest.CreateOrUpdateCPRDocAsync(request);
 
                 if(response.ErrorType != FormErrorType.None)
@@ -308,7 +309,6 @@ namespace Spark
                 // one done inside HandleCancelButton.
                 HandleCancelButton();
                 EnableCanvasGroup(_canvasGroup, false);
-                EnableCanvasGroup(_waitingPanel, false);
                 _userTittleManager.OpenPanel(_currentUserInfo);
             }
         }
