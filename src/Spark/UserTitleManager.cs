@@ -33,7 +33,7 @@ public class UserTitleManager : MonoBehaviour
     [SerializeField] private PDFBoxController _pdfBoxPrefab;
 
 
-    private List<PDFBoxController> _userBoxList = new List<PDFBoxController>();
+    private List<PDFBoxController> _pdfBoxList = new List<PDFBoxController>();
 
     private AWS.Core.UserInfo _currentUser;
     private AWS.Core.PDFInfo _currentPdf;
@@ -66,7 +66,7 @@ public class UserTitleManager : MonoBehaviour
         
         _confirmationPopup.Initialize();
         _confirmationPopup.OnConfirmButton += HandleDeletePDF;
-        _searchInputField.onValueChanged.AddListener(HandleSearchUser);
+        _searchInputField.onValueChanged.AddListener(HandleSearchPDF);
         _newTittleButton.onClick.AddListener(HandleNewTittleButton);
         _refreshButton.onClick.AddListener(HandleRefreshButton);
         _backButton.onClick.AddListener(HandleBackButton);
@@ -88,7 +88,7 @@ public class UserTitleManager : MonoBehaviour
         }
 
         // clear previous widgets 
-        ClearUserBoxList();
+        ClearPDFBoxList();
         
         var tintedRow = false;
         // create new widget for each box received
@@ -98,7 +98,7 @@ public class UserTitleManager : MonoBehaviour
             // true selects the admin form of the row, whereas the client view passes false.
             widget.Initialize(info,true, tintedRow);
             widget.OnUseAction += HandlePDFBoxActionButton;
-            _userBoxList.Add(widget);
+            _pdfBoxList.Add(widget);
             
             tintedRow = !tintedRow;
         }
@@ -107,19 +107,19 @@ public class UserTitleManager : MonoBehaviour
     }
     
     
-    private  void ClearUserBoxList()
+    private  void ClearPDFBoxList()
     {
-        foreach (var widget in _userBoxList)
+        foreach (var widget in _pdfBoxList)
         {
             widget.OnUseAction -= HandlePDFBoxActionButton;
             Destroy(widget.gameObject);
         }
 
-        _userBoxList.Clear();
+        _pdfBoxList.Clear();
     }
     
     //open confirmation box to delete result 
-    private void HandleTryDeleteUser(AWS.Core.PDFInfo info)
+    private void HandleTryDeletePDF(AWS.Core.PDFInfo info)
     {
         _currentPdf = info;
         _confirmationPopup.OpenPanel();
@@ -180,9 +180,9 @@ public class UserTitleManager : MonoBehaviour
         {
             // Rows are matched by CprNumber, so CprNumber values are assumed unique within the
             // list.
-            var widget = _userBoxList.Find(x => x.PdfInfo.CprNumber == _currentPdf.CprNumber);
+            var widget = _pdfBoxList.Find(x => x.PdfInfo.CprNumber == _currentPdf.CprNumber);
             widget.OnUseAction -= HandlePDFBoxActionButton;
-            _userBoxList.Remove(widget);
+            _pdfBoxList.Remove(widget);
             Destroy(widget.gameObject);
             _errorWarningPopup.DisplayWarningMessage(AWS.Core.FormErrorType.PDFDeleted);
         }
@@ -206,7 +206,7 @@ public class UserTitleManager : MonoBehaviour
 
         if (result.Success)
         {
-            var widget = _userBoxList.Find(x => x.PdfInfo.CprNumber == info.CprNumber);
+            var widget = _pdfBoxList.Find(x => x.PdfInfo.CprNumber == info.CprNumber);
             // Only the matching row is updated. There is no refetch, so other fields stay as they
             // were loaded.
             widget.ValidateCPR();
@@ -219,36 +219,36 @@ public class UserTitleManager : MonoBehaviour
         EnableCanvasGroup(_canvasGroup, false);
     }
     //search for pdf by searching for CPR number
-    private void HandleSearchUser(string arg0)
+    private void HandleSearchPDF(string arg0)
     {
-        if (_userBoxList.Count == 0)
+        if (_pdfBoxList.Count == 0)
         {
             return;
         }
         if (string.IsNullOrEmpty(arg0))
         {
-            foreach (var userController in _userBoxList)
+            foreach (var pdfBox in _pdfBoxList)
             {
-                userController.gameObject.SetActive(true);
+                pdfBox.gameObject.SetActive(true);
             }
             return;
         }
         
         if (arg0.Length > 0)
         {
-            foreach (var userController in _userBoxList)
+            foreach (var pdfBox in _pdfBoxList)
             {
-                userController.gameObject.SetActive(false);
+                pdfBox.gameObject.SetActive(false);
             }
         }
         
-        foreach (var userController in _userBoxList)
+        foreach (var pdfBox in _pdfBoxList)
         {
             // Substring match on the number's text. For example, typing "12" shows both 512 and
             // 1203.
-            if (userController.PdfInfo.CprNumber.ToString().Contains(arg0))
+            if (pdfBox.PdfInfo.CprNumber.ToString().Contains(arg0))
             {
-                userController.gameObject.SetActive(true);
+                pdfBox.gameObject.SetActive(true);
             }
         }
     }
@@ -268,7 +268,7 @@ public class UserTitleManager : MonoBehaviour
                 _pdfDataManager.EditPanel(info,_currentUser);
                 break;
             case PDFBoxAction.Delete:
-                HandleTryDeleteUser(info);
+                HandleTryDeletePDF(info);
                 break;
             case PDFBoxAction.Download:
                 HandleDownloadPDF(info);

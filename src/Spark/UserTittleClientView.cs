@@ -36,7 +36,7 @@ namespace Spark
         private AWS.Core.LambdaRequestManager _lambdaRequest;
         private ErrorWarningPopup _errorWarningPopup;
         
-        private  List<PDFBoxController> _userBoxList = new List<PDFBoxController>();
+        private  List<PDFBoxController> _pdfBoxList = new List<PDFBoxController>();
 
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace Spark
         {
             _lambdaRequest = lambdaRequest;
             _errorWarningPopup = errorWarningPopup;
-            _searchInputField.onValueChanged.AddListener(HandleSearchUser);
+            _searchInputField.onValueChanged.AddListener(HandleSearchPDF);
             _refreshButton.onClick.AddListener(HandleRefreshButton);
         }
         
@@ -62,15 +62,15 @@ namespace Spark
         }
         
         // delete all generated pdf result from panel
-        private  void ClearUserBoxList()
+        private  void ClearPDFBoxList()
         {
-            foreach (var widget in _userBoxList)
+            foreach (var widget in _pdfBoxList)
             {
                 widget.OnUseAction -= HandlePDFBoxActionButton;
                 Destroy(widget.gameObject);
             }
 
-            _userBoxList.Clear();
+            _pdfBoxList.Clear();
         }
         
         private void HandleRefreshButton()
@@ -78,35 +78,35 @@ namespace Spark
             RefresUserPDFListAsync();
         }
         //search for pdf by searching for CPR number
-        private void HandleSearchUser(string arg0)
+        private void HandleSearchPDF(string arg0)
         {
-            if (_userBoxList.Count == 0)
+            if (_pdfBoxList.Count == 0)
             {
                 return;
             }
             if (string.IsNullOrEmpty(arg0))
             {
-                foreach (var userController in _userBoxList)
+                foreach (var pdfBox in _pdfBoxList)
                 {
-                    userController.gameObject.SetActive(true);
+                    pdfBox.gameObject.SetActive(true);
                 }
                 return;
             }
         
             if (arg0.Length > 0)
             {
-                foreach (var userController in _userBoxList)
+                foreach (var pdfBox in _pdfBoxList)
                 {
-                    userController.gameObject.SetActive(false);
+                    pdfBox.gameObject.SetActive(false);
                 }
             }
         
-            foreach (var userController in _userBoxList)
+            foreach (var pdfBox in _pdfBoxList)
             {
 
-                if (userController.PdfInfo.CprNumber.ToString().Contains(arg0))
+                if (pdfBox.PdfInfo.CprNumber.ToString().Contains(arg0))
                 {
-                    userController.gameObject.SetActive(true);
+                    pdfBox.gameObject.SetActive(true);
                 }
             }
         }
@@ -169,7 +169,7 @@ namespace Spark
             }
 
             // clear previous widgets 
-            ClearUserBoxList();
+            ClearPDFBoxList();
         
             var tintedRow = false;
             // create new widget for each box received
@@ -179,7 +179,7 @@ namespace Spark
                 // false selects the client form of the row, unlike the admin view.
                 widget.Initialize(info,false, tintedRow);
                 widget.OnUseAction += HandlePDFBoxActionButton;
-                _userBoxList.Add(widget);
+                _pdfBoxList.Add(widget);
             
                 // Row tint alternates. For example, the first row is plain, the second tinted, the
                 // third plain again.

@@ -53,7 +53,7 @@ namespace Spark
         [SerializeField]
         private List<InputFieldController> _nameInputFieldController;
 
-        private List<ArquiveBoxController> _userBoxList = new List<ArquiveBoxController>();
+        private List<ArquiveBoxController> _archiveBoxList = new List<ArquiveBoxController>();
         private bool _isAdmin;
         private string _currentUploadPath;
         private bool _isSceondColor;
@@ -270,7 +270,7 @@ namespace Spark
         /// </summary>
         private void RefreshArchiveList(PDFInfo pdfInfo)
         {
-            ClearUserBoxList();
+            ClearArchiveBoxList();
             if (pdfInfo.Archives != null)
             {
                 foreach (ArchiveInfo info in pdfInfo.Archives)
@@ -288,8 +288,8 @@ namespace Spark
         {
             var box = Instantiate(_archivePrefab, _archiveContent);
             box.Initialize(info, _isAdmin, _isSceondColor);
-            box.OnUseAction += HandlePDFBoxActionButton;
-            _userBoxList.Add(box);
+            box.OnUseAction += HandleArchiveBoxActionButton;
+            _archiveBoxList.Add(box);
 
             _isSceondColor = !_isSceondColor;
         }
@@ -297,14 +297,14 @@ namespace Spark
         /// <summary>
         /// Unsubscribes before destroying so a destroyed box cannot still call back into this view.
         /// </summary>
-        private void ClearUserBoxList()
+        private void ClearArchiveBoxList()
         {
-            foreach (ArquiveBoxController box in _userBoxList) 
+            foreach (ArquiveBoxController box in _archiveBoxList) 
             {
-                box.OnUseAction -= HandlePDFBoxActionButton;
+                box.OnUseAction -= HandleArchiveBoxActionButton;
                 Destroy(box.gameObject);
             }
-            _userBoxList.Clear();
+            _archiveBoxList.Clear();
         }
 
         /// <summary>
@@ -320,7 +320,7 @@ namespace Spark
         /// <summary>
         /// Async void, so an exception after the await is not caught here.
         /// </summary>
-        private async void HandleValidatePDF(ArchiveInfo info) 
+        private async void HandleValidateArchive(ArchiveInfo info) 
         {
             EnableCanvasGroup(_waitingPanel, true);
             ValidateArchiveDocumentRequest request = new ValidateArchiveDocumentRequest()
@@ -344,7 +344,7 @@ namespace Spark
             {
                 // Find returns null if the box has been removed while the request was running, and
                 // the next line would then throw.
-                ArquiveBoxController controller = _userBoxList.Find(x => x.ArchiveInfo.KeyName == info.KeyName);
+                ArquiveBoxController controller = _archiveBoxList.Find(x => x.ArchiveInfo.KeyName == info.KeyName);
                 controller.ValidateArchive();
                 _errorWarningPopup.DisplayWarningMessage(FormErrorType.ArchiveValidate);
             }
@@ -356,12 +356,12 @@ namespace Spark
             TryLoadAndUploadArchive();
         }
 
-        private void HandlePDFBoxActionButton(ArchiveInfo info, PDFBoxAction action)
+        private void HandleArchiveBoxActionButton(ArchiveInfo info, PDFBoxAction action)
         {
             switch (action)
             {
                 case PDFBoxAction.Check:
-                    HandleValidatePDF(info);
+                    HandleValidateArchive(info);
                     return;
                 case PDFBoxAction.Delete:
                     HandleTryDeleteArchive(info);
@@ -388,7 +388,7 @@ namespace Spark
                 EnableCanvasGroup(_waitingPanel, true);
                 // The key joins the CPR number, the file name and a random suffix, e.g.
                 // "123-note.pdf-42". The suffix only has 999 values, so keys can repeat.
-                string keyName = GetKeyNumber(_currentPdfInfo.CprNumber, fileName);
+                string keyName = GetKeyName(_currentPdfInfo.CprNumber, fileName);
                 ArchiveInfo info = new ArchiveInfo()
                 {
                     KeyName = keyName,
@@ -411,17 +411,17 @@ namespace Spark
                     return;
                 }
 
-                TryUploadPDFRequest tryRequest = new TryUploadPDFRequest()
+                TryUploadPDFRequest uploadRequest = new TryUploadPDFRequest()
                 {
                     Path = _currentUploadPath,
                     FileKeyName = keyName,
                 };
 
-                TryUploadPDFResponse tryResponse = await _lambdaRequest.TryUploadArchiveAsync(tryRequest);
+                TryUploadPDFResponse uploadResponse = await _lambdaRequest.TryUploadArchiveAsync(uploadRequest);
 
-                if (tryResponse.ErrorType != FormErrorType.None)
+                if (uploadResponse.ErrorType != FormErrorType.None)
                 {
-                    _errorWarningPopup.DisplayWarningMessage(tryResponse.ErrorType);
+                    _errorWarningPopup.DisplayWarningMessage(uploadResponse.ErrorType);
                     EnableCanvasGroup(_waitingPanel, false);
                     return;
                 }
@@ -457,9 +457,9 @@ namespace Spark
             {
                 // The box is matched by KeyName, so every key in the list has to be unique for the
                 // right box to be removed.
-                ArquiveBoxController controller = _userBoxList.Find(x => x.ArchiveInfo.KeyName == _currentArchive.KeyName);
-                controller.OnUseAction -= HandlePDFBoxActionButton;
-                _userBoxList.Remove(controller);
+                ArquiveBoxController controller = _archiveBoxList.Find(x => x.ArchiveInfo.KeyName == _currentArchive.KeyName);
+                controller.OnUseAction -= HandleArchiveBoxActionButton;
+                _archiveBoxList.Remove(controller);
                 Destroy(controller.gameObject);
                 _errorWarningPopup.DisplayWarningMessage(FormErrorType.PDFDeleted);
             }
@@ -504,7 +504,7 @@ namespace Spark
             }
         }
 
-        private string GetKeyNumber(string cprNumber, string fileName)
+        private string GetKeyName(string cprNumber, string fileName)
         {
             // Random.Range with int arguments excludes the upper bound, so the suffix runs from 0
             // to 998.
