@@ -75,14 +75,14 @@ namespace Spark
 		public static string GetCPFString(string value)
 		{
 			string result = " ";
-			var test = long.Parse(value);
+			var number = long.Parse(value);
 			if (value.Length == 11)
 			{
-				result = string.Format(@"{0:000\.000\.000\-00}", test);
+				result = string.Format(@"{0:000\.000\.000\-00}", number);
 			}
 			else if (value.Length == 14)
 			{
-				result = string.Format(@"{0:00\.000\.000\/0000\-00}", test);
+				result = string.Format(@"{0:00\.000\.000\/0000\-00}", number);
 			}
 			return result;
 		}

@@ -67,15 +67,15 @@ namespace Spark
 
 				// The waiting panel stays up from here until an error or routing. An async void
 				// method means exceptions are not seen by the caller.
-				var r = await _lambdaRequest.LoginAsync(email, password);
+				var response = await _lambdaRequest.LoginAsync(email, password);
 
-				if (r.ErrorType != FormErrorType.None)
+				if (response.ErrorType != FormErrorType.None)
 				{
-					_errorWarningPopup.DisplayWarningMessage(r.ErrorType);
+					_errorWarningPopup.DisplayWarningMessage(response.ErrorType);
 					EnableCanvasGroup(_waitingPanel, false);
 					return;
 				}
-                else if (r.Success)
+                else if (response.Success)
                 {
 					TryLoginWithAdmin();
 				}

@@ -442,20 +442,19 @@ namespace Spark
 
         private bool CheckInputs()
         {
-            // The flag is set when any field is empty, so it really means "has error" and is
-            // inverted on return. The loop does not stop early, so every empty field gets its
-            // error mark, not only the first.
-            bool isCorrect = false;
+            // The flag is set when any field is empty and is inverted on return. The loop does not
+            // stop early, so every empty field gets its error mark, not only the first.
+            bool anyError = false;
             foreach (var input in _nameInputFieldController)
             {
                 if (IsNullInput(input))
                 {
                     input.SetError(InputFieldErrorType.NullOrEmpty);
-                    isCorrect = true;
+                    anyError = true;
                 }
             }
 
-            return !isCorrect;
+            return !anyError;
         }
 
         private bool IsNullInput(InputFieldController input)

@@ -126,14 +126,14 @@ namespace Spark
 		/// </summary>
 		private bool CheckInputs()
 		{
-			bool state = false;
+			bool anyError = false;
 
 			foreach (var item in _nameInputFieldController)
 			{
 				if (IsNullInput(item))
 				{
 					item.SetError(InputFieldErrorType.NullOrEmpty);
-					state = true;
+					anyError = true;
 				}
 
 				if (item.Type == InputFieldType.Password)
@@ -141,12 +141,12 @@ namespace Spark
 					if (!IsValidPassword(item))
 					{
 						item.SetError(InputFieldErrorType.PasswordMinChar);
-						state = true;
+						anyError = true;
 					}
 				}
 			}
 
-			return !state;
+			return !anyError;
 		}
 
 		private bool IsNullInput(InputFieldController input)

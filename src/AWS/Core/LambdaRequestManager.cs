@@ -37,8 +37,8 @@ namespace AWS.Core
             _awsConfig = awsConfig;
             // These identity pool credentials only back the provider client used for sign-in and
             // password reset; requests after login use the per-user credentials set in LoginAsync.
-            CognitoAWSCredentials iCredentials = new CognitoAWSCredentials(_awsConfig.IdentityPoolId, RegionEndpoint.SAEast1);
-            _identityProvider = new AmazonCognitoIdentityProviderClient(iCredentials, RegionEndpoint.SAEast1);
+            CognitoAWSCredentials identityPoolCredentials = new CognitoAWSCredentials(_awsConfig.IdentityPoolId, RegionEndpoint.SAEast1);
+            _identityProvider = new AmazonCognitoIdentityProviderClient(identityPoolCredentials, RegionEndpoint.SAEast1);
         }
 
         /// <summary>
