@@ -8,7 +8,7 @@ namespace Spark
 {
     /// <summary>
     /// Wraps a TMP input field. When the user leaves or submits the field, it reformats the text by
-    /// field type and stores the parsed number in IntValue.
+    /// field type and stores the parsed number in NumberValue.
     /// </summary>
     public class InputFieldController : MonoBehaviour
     {
@@ -20,7 +20,7 @@ namespace Spark
 
         public TMP_InputField InputField => _inputField;
         public InputFieldType Type => _type;
-        public decimal IntValue { get; set; }
+        public decimal NumberValue { get; set; }
 
         public void Initialize()
         {
@@ -63,7 +63,7 @@ namespace Spark
                 case InputFieldType.GoalDate:
                     string nonDateNumber = Regex.Replace(arg0, @"\D", "");
                     // int.Parse throws on more than 10 digits or values above int.MaxValue.
-                    IntValue = int.Parse(nonDateNumber);
+                    NumberValue = int.Parse(nonDateNumber);
 
                     string dateValue = DefinitionsStrings.GetDateString(nonDateNumber);
                     _inputField.text = dateValue;
@@ -71,17 +71,17 @@ namespace Spark
                 case InputFieldType.NominalValue:
                     // The text is read as pt-BR currency, so once it shows "R$ 1.000,00" a later
                     // deselect reads 1000 again.
-                    IntValue = decimal.Parse(arg0, NumberStyles.Currency, new CultureInfo("pt-BR"));
-                    string money = IntValue.ToString("C",
+                    NumberValue = decimal.Parse(arg0, NumberStyles.Currency, new CultureInfo("pt-BR"));
+                    string money = NumberValue.ToString("C",
                                           new CultureInfo("pt-BR"));
                     _inputField.text = money;
                     break;
                 case InputFieldType.CPRNumber:
                 case InputFieldType.Quantity:
                     string numeros = Regex.Replace(arg0, @"[^\d]", "");
-                    // Only IntValue is stored for these types. The text on screen is left as
+                    // Only NumberValue is stored for these types. The text on screen is left as
                     // typed.
-                    IntValue = int.Parse(numeros);
+                    NumberValue = int.Parse(numeros);
                     break;
                 case InputFieldType.CPF:
                     string cpfString = DefinitionsStrings.GetCPFString(Regex.Replace(arg0, @"[^\d]", ""));
@@ -89,7 +89,7 @@ namespace Spark
                     break;
                 case InputFieldType.Juros:
                     string numero = Regex.Replace(arg0, @"[^\d,.]", "").Replace('.', ',');
-                    IntValue = decimal.Parse(numero, new CultureInfo("pt-BR"));
+                    NumberValue = decimal.Parse(numero, new CultureInfo("pt-BR"));
                     // Digits and the decimal comma are kept, so "2.5" becomes "2,5%".
                     string n = string.Format("{0}%", numero);
 
@@ -97,7 +97,7 @@ namespace Spark
                     break;
                 case InputFieldType.CubicMeters:
                     string nonMetersNumber = Regex.Replace(arg0, @"\D", "");
-                    IntValue = int.Parse(nonMetersNumber);
+                    NumberValue = int.Parse(nonMetersNumber);
 
                     string metersValue = string.Format("{0}m³", nonMetersNumber);
                     _inputField.text = metersValue;
@@ -109,7 +109,7 @@ namespace Spark
                 case InputFieldType.Address:
                 case InputFieldType.Revenue:
                 case InputFieldType.AssuranceQuantity:
-                // These types are never reformatted, and IntValue is left unchanged.
+                // These types are never reformatted, and NumberValue is left unchanged.
                 default:
                     return;
             }

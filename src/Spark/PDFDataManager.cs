@@ -210,7 +210,7 @@ namespace Spark
                         input.InputField.text = pdfInfo.CprNumber.ToString();
                         break;
                     case InputFieldType.Quantity:
-                        input.IntValue = pdfInfo.Quantity;
+                        input.NumberValue = pdfInfo.Quantity;
                         input.InputField.text = pdfInfo.Quantity.ToString();
                         break;
                     case InputFieldType.CPF:
@@ -221,11 +221,11 @@ namespace Spark
                         // revenue. Whichever of these and Revenue comes later in the list decides
                         // the value that is kept. Their numbers are set first, from the stored
                         // "12%" and "R$ 18.000,00", so that revenue comes from this title.
-                        input.IntValue = decimal.Parse(pdfInfo.Juros.TrimEnd('%'), new CultureInfo("pt-BR"));
+                        input.NumberValue = decimal.Parse(pdfInfo.Juros.TrimEnd('%'), new CultureInfo("pt-BR"));
                         input.InputField.text = pdfInfo.Juros;
                         break;
                     case InputFieldType.NominalValue:
-                        input.IntValue = decimal.Parse(pdfInfo.NominalValue, NumberStyles.Currency, new CultureInfo("pt-BR"));
+                        input.NumberValue = decimal.Parse(pdfInfo.NominalValue, NumberStyles.Currency, new CultureInfo("pt-BR"));
                         input.InputField.text = pdfInfo.NominalValue.ToString();
                         break;
                 }
@@ -392,10 +392,10 @@ namespace Spark
             // Find returns null when the list has no controller of this type, so every form using
             // this panel must include a Juros, a NominalValue and a Revenue controller or this
             // handler throws.
-            var juros = _nameInputFieldController.Find((x) => x.Type == InputFieldType.Juros).IntValue;
-            var nominalValue = _nameInputFieldController.Find((x) => x.Type == InputFieldType.NominalValue).IntValue;
+            var juros = _nameInputFieldController.Find((x) => x.Type == InputFieldType.Juros).NumberValue;
+            var nominalValue = _nameInputFieldController.Find((x) => x.Type == InputFieldType.NominalValue).NumberValue;
 
-            // Juros and nominal value are read through IntValue, so a rate such as 12,5 counts in full.
+            // Juros and nominal value are read through NumberValue, so a rate such as 12,5 counts in full.
             var revenue = CalculateTitleValue(nominalValue, juros, _cuponType);
 
             _nameInputFieldController.Find((x) => x.Type == InputFieldType.Revenue).InputField.text = revenue;
@@ -550,7 +550,7 @@ namespace Spark
                         cprNumber = input.InputField.text;
                         break;
                     case InputFieldType.Quantity:
-                        quantity = (int)input.IntValue;
+                        quantity = (int)input.NumberValue;
                         break;
                     case InputFieldType.CPF:
                         cpf = input.InputField.text;
