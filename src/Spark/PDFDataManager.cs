@@ -117,13 +117,13 @@ namespace Spark
                     case InputFieldType.EmitterBankName:
                         // Default emitter data prefilled for a new record. It is plain field text,
                         // so the user can overwrite it, and it is saved as typed.
-                        input.InputField.text = "Banco Exemplo S.A.;";
+                        input.InputField.text = DefinitionsStrings.EmitterBankNameTemplate;
                         break;
                     case InputFieldType.EmitterBankAgencia:
-                        input.InputField.text = "0001;";
+                        input.InputField.text = DefinitionsStrings.EmitterBankAgenciaTemplate;
                         break;
                     case InputFieldType.EmitterBankAccount:
-                        input.InputField.text = "0000-0";
+                        input.InputField.text = DefinitionsStrings.EmitterBankAccountTemplate;
                         break;
                     case InputFieldType.EmitterFarmLoc:
                         input.InputField.text = "Fazenda Exemplo, devidamente registrada no livro 2 do Cartório de Registro de Imóveis de Cidade Exemplo, sob a matrícula nº 00.000, localizada no município de Cidade Exemplo, com área destinada ao plantio de Mogno Africano de 0,40ha.";

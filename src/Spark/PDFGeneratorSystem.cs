@@ -52,7 +52,7 @@ namespace Spark
 			var path = StandaloneFileBrowser.SaveFilePanel("Save PDF File", "", "document.pdf", extensions);
 			string fileName = path.Name;
 
-			string templatePath = "CPRDefault.pdf";
+			string templatePath = defs.DefaultCPRTemplate;
 			string newTemplatPath = Path.Combine(Application.streamingAssetsPath, templatePath);
 
 			PDFInfo pdfInfo = new PDFInfo()
@@ -75,12 +75,12 @@ namespace Spark
 
 					if (isFirst)
 					{
-						negotiable = "VIA NÃO NEGOCIÁVEL";
+						negotiable = defs.NotNegotiableTemplate;
 						isFirst = false;
 					}
 					else
 					{
-						negotiable = "VIA NEGOCIÁVEL";
+						negotiable = defs.NegotiableTemplate;
 					}
 
 					// Names each copy "<base name> - <label>.pdf" in the chosen folder, so the two
@@ -95,7 +95,7 @@ namespace Spark
 					{
 						switch (key)
 						{
-							case "NegotiableBox":
+							case defs.NegotiableBox:
 								fields.SetField(key, negotiable);
 								break;
 							case defs.CprfBox:
@@ -354,7 +354,7 @@ namespace Spark
 			{
 				switch (key)
 				{
-					case "NegotiableBox":
+					case defs.NegotiableBox:
 						fields.SetField(key, negotiableString);
 						break;
 					case defs.CprfBox:
@@ -564,7 +564,7 @@ namespace Spark
 			table.TotalWidth = Whidt;
 			table.LockedWidth = true;
 
-			var cell1 = new PdfPCell(new Phrase($"ANEXO 1 - CRONOGRAMA DE PAGAMENTO CPR-F {cprfNumber}", font));
+			var cell1 = new PdfPCell(new Phrase(string.Format(defs.DefaultAttachPDFTemplate, cprfNumber), font));
 			cell1.MinimumHeight = _height;
 			cell1.VerticalAlignment = Element.ALIGN_MIDDLE;
 			cell1.HorizontalAlignment = Element.ALIGN_CENTER;
