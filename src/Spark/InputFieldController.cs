@@ -56,8 +56,7 @@ namespace Spark
                 case InputFieldType.Phone:
                     string number = Regex.Replace(arg0, @"\D", "");
                     // The digits go through a mask, so 11987654321 becomes "(11) 98765-4321".
-                    string value = Convert.ToUInt64(number).ToString(@"(00) 00000-0000");
-                    _inputField.text = value;
+                    _inputField.text = Convert.ToUInt64(number).ToString(@"(00) 00000-0000");
                     break;
                 case InputFieldType.EmissionDate:
                 case InputFieldType.GoalDate:
@@ -65,16 +64,14 @@ namespace Spark
                     // int.Parse throws on more than 10 digits or values above int.MaxValue.
                     NumberValue = int.Parse(nonDateNumber);
 
-                    string dateValue = DefinitionsStrings.GetDateString(nonDateNumber);
-                    _inputField.text = dateValue;
+                    _inputField.text = DefinitionsStrings.GetDateString(nonDateNumber);
                     break;
                 case InputFieldType.NominalValue:
                     // The text is read as pt-BR currency, so once it shows "R$ 1.000,00" a later
                     // deselect reads 1000 again.
                     NumberValue = decimal.Parse(arg0, NumberStyles.Currency, new CultureInfo("pt-BR"));
-                    string money = NumberValue.ToString("C",
+                    _inputField.text = NumberValue.ToString("C",
                                           new CultureInfo("pt-BR"));
-                    _inputField.text = money;
                     break;
                 case InputFieldType.CPRNumber:
                 case InputFieldType.Quantity:
@@ -84,23 +81,19 @@ namespace Spark
                     NumberValue = int.Parse(numeros);
                     break;
                 case InputFieldType.CPF:
-                    string cpfString = DefinitionsStrings.GetCPFString(Regex.Replace(arg0, @"[^\d]", ""));
-                    _inputField.text = cpfString;
+                    _inputField.text = DefinitionsStrings.GetCPFString(Regex.Replace(arg0, @"[^\d]", ""));
                     break;
                 case InputFieldType.Juros:
                     string numero = Regex.Replace(arg0, @"[^\d,.]", "").Replace('.', ',');
                     NumberValue = decimal.Parse(numero, new CultureInfo("pt-BR"));
                     // Digits and the decimal comma are kept, so "2.5" becomes "2,5%".
-                    string n = string.Format("{0}%", numero);
-
-                    _inputField.text = n;
+                    _inputField.text = string.Format("{0}%", numero);
                     break;
                 case InputFieldType.CubicMeters:
                     string nonMetersNumber = Regex.Replace(arg0, @"\D", "");
                     NumberValue = int.Parse(nonMetersNumber);
 
-                    string metersValue = string.Format("{0}m³", nonMetersNumber);
-                    _inputField.text = metersValue;
+                    _inputField.text = string.Format("{0}m³", nonMetersNumber);
                     break;
                 case InputFieldType.Email:
                 case InputFieldType.Password:

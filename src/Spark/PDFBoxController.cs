@@ -39,7 +39,7 @@ namespace Spark
 		{
 			PdfInfo = info;
 
-			_numberText.text = info.CprNumber.ToString();
+			_numberText.text = info.CprNumber;
 	        _emissionDateText.text = info.EmissionDate;
 	        _goalDateText.text = info.GoalDate;
 	        _nominalValueText.text = info.NominalValue;

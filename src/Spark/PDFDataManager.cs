@@ -198,23 +198,22 @@ namespace Spark
                         input.InputField.text = pdfInfo.Country;
                         break;
                     case InputFieldType.EmissionDate:
-                        // These values go through ToString, so the text shown is whatever that
-                        // produces for the stored type. CreatPDFInfo reads the text back as
+                        // The stored text is shown as it is, and CreatPDFInfo reads it back as
                         // entered.
-                        input.InputField.text = pdfInfo.EmissionDate.ToString();
+                        input.InputField.text = pdfInfo.EmissionDate;
                         break;
                     case InputFieldType.GoalDate:
-                        input.InputField.text = pdfInfo.GoalDate.ToString();
+                        input.InputField.text = pdfInfo.GoalDate;
                         break;
                     case InputFieldType.CPRNumber:
-                        input.InputField.text = pdfInfo.CprNumber.ToString();
+                        input.InputField.text = pdfInfo.CprNumber;
                         break;
                     case InputFieldType.Quantity:
                         input.NumberValue = pdfInfo.Quantity;
                         input.InputField.text = pdfInfo.Quantity.ToString();
                         break;
                     case InputFieldType.CPF:
-                        input.InputField.text = pdfInfo.Cpf.ToString();
+                        input.InputField.text = pdfInfo.Cpf;
                         break;
                     case InputFieldType.Juros:
                         // Writing juros and nominal value fires their listeners and recomputes
@@ -226,7 +225,7 @@ namespace Spark
                         break;
                     case InputFieldType.NominalValue:
                         input.NumberValue = decimal.Parse(pdfInfo.NominalValue, NumberStyles.Currency, new CultureInfo("pt-BR"));
-                        input.InputField.text = pdfInfo.NominalValue.ToString();
+                        input.InputField.text = pdfInfo.NominalValue;
                         break;
                 }
             }

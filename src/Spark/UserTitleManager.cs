@@ -144,7 +144,7 @@ public class UserTitleManager : MonoBehaviour
         var path = _pdfGeneratorSystem.GetDownloadPath();
         // The file key is the document's CprNumber as text, so CprNumber must identify a single
         // stored file.
-        var request = new AWS.Core.TryDownloadPDFRequest {Path = path, FileKeyName = info.CprNumber.ToString()};
+        var request = new AWS.Core.TryDownloadPDFRequest {Path = path, FileKeyName = info.CprNumber};
         var result = await _lambdaRequest.TryDownloadPDFFileAsync(request);
 
         if (result.ErrorType != AWS.Core.FormErrorType.None)
@@ -246,7 +246,7 @@ public class UserTitleManager : MonoBehaviour
         {
             // Substring match on the number's text. For example, typing "12" shows both 512 and
             // 1203.
-            if (pdfBox.PdfInfo.CprNumber.ToString().Contains(arg0))
+            if (pdfBox.PdfInfo.CprNumber.Contains(arg0))
             {
                 pdfBox.gameObject.SetActive(true);
             }

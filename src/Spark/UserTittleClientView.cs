@@ -104,7 +104,7 @@ namespace Spark
             foreach (var pdfBox in _pdfBoxList)
             {
 
-                if (pdfBox.PdfInfo.CprNumber.ToString().Contains(arg0))
+                if (pdfBox.PdfInfo.CprNumber.Contains(arg0))
                 {
                     pdfBox.gameObject.SetActive(true);
                 }
@@ -117,7 +117,7 @@ namespace Spark
             EnableCanvasGroup(_waitingPanel, true);
 
             var path = _pdfGeneratorSystem.GetDownloadPath();
-            var request = new AWS.Core.TryDownloadPDFRequest {Path = path, FileKeyName = info.CprNumber.ToString()};
+            var request = new AWS.Core.TryDownloadPDFRequest {Path = path, FileKeyName = info.CprNumber};
             var result = await _lambdaRequest.TryDownloadPDFFileAsync(request);
 
             if (result.ErrorType != AWS.Core.FormErrorType.None)

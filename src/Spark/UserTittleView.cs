@@ -197,7 +197,7 @@ namespace Spark
                         input.InputField.text = pdfInfo.Cpf;
                         break;
                     case InputFieldType.Juros:
-                        input.InputField.text = pdfInfo.Juros.ToString();
+                        input.InputField.text = pdfInfo.Juros;
                         break;
                     case InputFieldType.NominalValue:
                         input.InputField.text = pdfInfo.NominalValue;
@@ -245,7 +245,7 @@ namespace Spark
         {
             foreach (InputFieldController input in _nameInputFieldController)
             {
-                input.ClearFields(); ;
+                input.ClearFields();
             }
         }
 
