@@ -52,8 +52,7 @@ namespace Spark
 			var path = StandaloneFileBrowser.SaveFilePanel("Save PDF File", "", "document.pdf", extensions);
 			string fileName = path.Name;
 
-			string templatePath = defs.DefaultCPRTemplate;
-			string newTemplatPath = Path.Combine(Application.streamingAssetsPath, templatePath);
+			string templatePath = Path.Combine(Application.streamingAssetsPath, defs.DefaultCPRTemplate);
 
 			PDFInfo pdfInfo = new PDFInfo()
 			{
@@ -66,11 +65,11 @@ namespace Spark
 
 			if (!string.IsNullOrEmpty(fileName))
 			{
-				var reFilePath = Path.GetFileNameWithoutExtension(fileName);
+				var baseName = Path.GetFileNameWithoutExtension(fileName);
 				var isFirst = true;
 				for (int i = 0; i < 2; i++)
 				{
-					var reader = new PdfReader(newTemplatPath);
+					var reader = new PdfReader(templatePath);
 					var negotiable = "";
 
 					if (isFirst)
@@ -85,7 +84,7 @@ namespace Spark
 
 					// Names each copy "<base name> - <label>.pdf" in the chosen folder, so the two
 					// copies get distinct names whether or not the chosen name ends in ".pdf".
-					var itemPath = Path.Combine(Path.GetDirectoryName(fileName), $"{reFilePath} - {negotiable}.pdf");
+					var itemPath = Path.Combine(Path.GetDirectoryName(fileName), $"{baseName} - {negotiable}.pdf");
 
 					var stamper = new PdfStamper(reader, new FileStream(itemPath, FileMode.Create));
 
@@ -115,11 +114,11 @@ namespace Spark
 					int pageNumber = reader.NumberOfPages;
 					int childCount = 0;
 					int parcelCount = 0;
-					int parcelReamingAmount = 0;
+					int blocksInBand = 0;
 					_rowSpacing = 750f;
 					_columSpacing = 50;
 					_maxCountToNextPage = 108;
-					bool isOnNewPage = false;
+					bool isBlockWritten = false;
 
 					var size = reader.GetPageSize(pageNumber);
 
@@ -168,7 +167,7 @@ namespace Spark
 					foreach (var date in datesList)
 					{
 						parcelCount++;
-						isOnNewPage = false;
+						isBlockWritten = false;
 						var parcelCell = new PdfPCell(new Phrase(parcelCount.ToString()));
 						parcelCell.HorizontalAlignment = Element.ALIGN_CENTER;
 
@@ -188,15 +187,15 @@ namespace Spark
 							table.WriteSelectedRows(0, -1, _columSpacing, _rowSpacing, graphics);
 							table = CreateTable(font);
 							childCount = 0;
-							parcelReamingAmount++;
+							blocksInBand++;
 							_columSpacing += 170;
-							isOnNewPage = true;
+							isBlockWritten = true;
 
-							if (parcelReamingAmount == 3)
+							if (blocksInBand == 3)
 							{
 								_rowSpacing -= 250;
 								_columSpacing = 50;
-								parcelReamingAmount = 0;
+								blocksInBand = 0;
 							}
 						}
 
@@ -206,7 +205,7 @@ namespace Spark
 						if (parcelCount == _maxCountToNextPage)
 						{
 							childCount = 0;
-							parcelReamingAmount = 0;
+							blocksInBand = 0;
 							_columSpacing = 50;
 							_rowSpacing = 800f;
 							parcelCount = 0;
@@ -220,7 +219,7 @@ namespace Spark
 
 					// Writes the last, partly filled block. It is skipped when the final entry
 					// closed a block, because that block was already written.
-					if (!isOnNewPage)
+					if (!isBlockWritten)
 					{
 						table.WriteSelectedRows(0, -1, _columSpacing, _rowSpacing, graphics);
 					}
@@ -251,7 +250,7 @@ namespace Spark
 
 			if (!string.IsNullOrEmpty(fileName))
 			{
-				var reFilePath = Path.GetFileNameWithoutExtension(fileName);
+				var baseName = Path.GetFileNameWithoutExtension(fileName);
 				var isFirst = true;
 				for (int i = 0; i < 2; i++)
 				{
@@ -267,7 +266,7 @@ namespace Spark
 						negotiable = defs.NegotiableTemplate;
 					}
 
-					var itemPath = Path.Combine(Path.GetDirectoryName(fileName), $"{reFilePath} - {negotiable}.pdf");
+					var itemPath = Path.Combine(Path.GetDirectoryName(fileName), $"{baseName} - {negotiable}.pdf");
 
 					GeneratePDFFile(info, itemPath, negotiable);
 				}
@@ -280,7 +279,6 @@ namespace Spark
 		/// </summary>
 		public string GetDownloadPath()
 		{
-			string result = "";
 			ExtensionFilter[] extensions = new ExtensionFilter[]
 			{
 				new ExtensionFilter("PDF Files", "pdf"),
@@ -294,7 +292,7 @@ namespace Spark
 				return fileName.EndsWith(".pdf", System.StringComparison.OrdinalIgnoreCase) ? fileName : fileName + ".pdf";
 			}
 
-			return result;
+			return "";
 		}
 
 		/// <summary>
@@ -315,9 +313,9 @@ namespace Spark
 
 				if (!string.IsNullOrEmpty(fileName))
 				{
-					var reFilePath = Path.GetFileNameWithoutExtension(fileName);
+					var baseName = Path.GetFileNameWithoutExtension(fileName);
 
-					return (fileName, reFilePath);
+					return (fileName, baseName);
 				}
 			}
 			catch (System.Exception e)
@@ -340,11 +338,10 @@ namespace Spark
 		/// </summary>
 		private void GeneratePDFFile(PDFInfo info, string path, string negotiableString)
 		{
-			var templatePath = defs.DefaultCPRTemplate;
-			var newTemplatPath = Path.Combine(Application.streamingAssetsPath, templatePath);
+			var templatePath = Path.Combine(Application.streamingAssetsPath, defs.DefaultCPRTemplate);
 
 			// The reader and the output file are released even when filling or drawing throws.
-			using var reader = new PdfReader(newTemplatPath);
+			using var reader = new PdfReader(templatePath);
 			using var output = new FileStream(path, FileMode.Create);
 			var stamper = new PdfStamper(reader, output);
 
@@ -381,8 +378,7 @@ namespace Spark
 						fields.SetField(key, info.RevenueValue);
 						break;
 					case defs.EmissionDateBox:
-						var emissionDateText = DefinitionsStrings.GetEmissionDatePerExtense(info.EmissionDate);
-						fields.SetField(key, emissionDateText);
+						fields.SetField(key, DefinitionsStrings.GetEmissionDatePerExtense(info.EmissionDate));
 						break;
 					case defs.AssuranceBox:
 						fields.SetField(key, DefinitionsStrings.GetAssuranceName()[0]);
@@ -450,11 +446,11 @@ namespace Spark
 			int pageNumber = reader.NumberOfPages;
 			int childCount = 0;
 			int parcelCount = 0;
-			int parcelReamingAmount = 0;
+			int blocksInBand = 0;
 			_rowSpacing = 750f;
 			_columSpacing = 50;
 			_maxCountToNextPage = 108;
-			bool isOnNewPage = false;
+			bool isBlockWritten = false;
 
 			var size = reader.GetPageSize(pageNumber);
 
@@ -499,7 +495,7 @@ namespace Spark
 			foreach (var date in datesList)
 			{
 				parcelCount++;
-				isOnNewPage = false;
+				isBlockWritten = false;
 				var parcelCell = new PdfPCell(new Phrase(parcelCount.ToString()));
 				parcelCell.HorizontalAlignment = Element.ALIGN_CENTER;
 
@@ -516,15 +512,15 @@ namespace Spark
 					table.WriteSelectedRows(0, -1, _columSpacing, _rowSpacing, graphics);
 					table = CreateTable(font);
 					childCount = 0;
-					parcelReamingAmount++;
+					blocksInBand++;
 					_columSpacing += 170;
-					isOnNewPage = true;
+					isBlockWritten = true;
 
-					if (parcelReamingAmount == 3)
+					if (blocksInBand == 3)
 					{
 						_rowSpacing -= 250;
 						_columSpacing = 50;
-						parcelReamingAmount = 0;
+						blocksInBand = 0;
 					}
 				}
 
@@ -532,7 +528,7 @@ namespace Spark
 				if (parcelCount == _maxCountToNextPage && date != datesList[datesList.Count - 1])
 				{
 					childCount = 0;
-					parcelReamingAmount = 0;
+					blocksInBand = 0;
 					_columSpacing = 50;
 					_rowSpacing = 800f;
 					parcelCount = 0;
@@ -544,7 +540,7 @@ namespace Spark
 				}
 			}
 
-			if (!isOnNewPage)
+			if (!isBlockWritten)
 			{
 				table.WriteSelectedRows(0, -1, _columSpacing, _rowSpacing, graphics);
 			}
