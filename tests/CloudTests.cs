@@ -67,7 +67,7 @@ namespace Tests
 			await lambda.LoginAsync(Session.AdminEmail, Session.AdminPassword);
 			var title = new PDFInfo { UserEmail = Session.AdminEmail, CprNumber = "001/2024", Name = "Fazenda", CuponType = Spark.CuponType.TRIMESTRAL };
 
-			CRPDoResponse stored = await lambda.CreateOrUpdateCPRDocAsync(new CreateCPRDocRequest { AccessToken = lambda.AccessToken, PdfInfo = title });
+			CPRDocResponse stored = await lambda.CreateOrUpdateCPRDocAsync(new CreateCPRDocRequest { AccessToken = lambda.AccessToken, PdfInfo = title });
 			UserPDFInfoListResponse list = await lambda.RefreshUserPDFListAsync(new RefreshUserPDFPoolRequest { AccessToken = lambda.AccessToken, UserEmail = Session.AdminEmail });
 			Assert.Equal((true, FormErrorType.None), (stored.Success, stored.ErrorType));
 			Assert.Equal(("001/2024", Spark.CuponType.TRIMESTRAL), (list.PdfList[0].CprNumber, list.PdfList[0].CuponType));

@@ -295,7 +295,7 @@ namespace Spark
                 // Success leaves the waiting panel for OpenPanel to hide. This path hides the form
                 // and opens the user title panel, while the error path below hides the waiting
                 // panel so the user can retry.
-                CRPDoResponse response = await _lambdaRequest.CreateOrUpdateCPRDocAsync(request);
+                CPRDocResponse response = await _lambdaRequest.CreateOrUpdateCPRDocAsync(request);
 
                 if(response.ErrorType != FormErrorType.None)
                 {

@@ -262,12 +262,12 @@ namespace AWS.Core
         /// <summary>
         /// IsUpdateDoc in the request picks create or update; both go to the same Lambda.
         /// </summary>
-        public async UniTask<CRPDoResponse> CreateOrUpdateCPRDocAsync(CreateCPRDocRequest request)
+        public async UniTask<CPRDocResponse> CreateOrUpdateCPRDocAsync(CreateCPRDocRequest request)
         {
-            CRPDoResponse response = default;
+            CPRDocResponse response = default;
             try
             {
-                response = await LambdaHelper.SendRequestAsync<CRPDoResponse>(request, _userCredentials);
+                response = await LambdaHelper.SendRequestAsync<CPRDocResponse>(request, _userCredentials);
             }
             catch (Exception e)
             {

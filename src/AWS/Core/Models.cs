@@ -134,7 +134,7 @@ namespace AWS.Core
         public FormErrorType ErrorType;
     }
 
-    public struct CRPDoResponse
+    public struct CPRDocResponse
     {
         public bool Success;
         public FormErrorType ErrorType;
