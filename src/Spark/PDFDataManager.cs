@@ -394,7 +394,8 @@ namespace Spark
             var juros = _nameInputFieldController.Find((x) => x.Type == InputFieldType.Juros).NumberValue;
             var nominalValue = _nameInputFieldController.Find((x) => x.Type == InputFieldType.NominalValue).NumberValue;
 
-            // Juros and nominal value are read through NumberValue, so a rate such as 12,5 counts in full.
+            // Juros and nominal value are read through NumberValue, so a rate such as 12,5 counts
+            // in full.
             var revenue = CalculateTitleValue(nominalValue, juros, _cuponType);
 
             _nameInputFieldController.Find((x) => x.Type == InputFieldType.Revenue).InputField.text = revenue;
